@@ -63,7 +63,7 @@ public static class GunSonuSayimSayfasi
         }
 
         istat.Add(Ui.Istatistik("Faturası kesilecek", ozet.Faturasiz.ToString(Inv), "belge",
-            ozet.Faturasiz > 0 ? "sari" : "gri", null, () => Gezgin.Liste("islem", new { fatura = "kesilecek" })));
+            ozet.Faturasiz > 0 ? "sari" : "gri", null, () => Gezgin.Liste("islem", new { fatura_durumu = "kesilecek" })));
         ust.Children.Add(Ui.Izgara(istat, istat.Count, 16, 170));
 
         if (ozet.Kimlik > 0)

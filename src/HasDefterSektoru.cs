@@ -182,7 +182,7 @@ public sealed class HasDefterSektoru : ArayuzSektoru
             if (ceyrek != 0) t["ss_" + ceyrek] = "2";
             yield return new EkranSenaryosu("sayfa-tezgah-takas", "s:tezgah", t);
         }
-        if (musteri != 0) yield return new EkranSenaryosu("sayfa-tezgah-cari", "s:tezgah", new { musteri });
+        if (musteri != 0) yield return new EkranSenaryosu("sayfa-tezgah-cari", "s:tezgah", new { musteri_id = musteri });
         yield return new EkranSenaryosu("sayfa-kur-vitrin-ekran", "s:kur-vitrin", new { vitrin = 1 });
         if (ayar22 != 0) yield return new EkranSenaryosu("sayfa-etiket-22-ayar", "s:etiket", new { ayar = ayar22, durum = "vitrinde" });
         // Yesterday's date is formatted with the invariant culture so the query value keeps the

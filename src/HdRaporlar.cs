@@ -250,7 +250,7 @@ public static class HdRaporlar
                 new TabloSutunu("Gün"), new TabloSutunu("Cari", false, "2*"), new TabloSutunu("TCKN / VKN"),
                 "İşlem:sag", "Günlük toplam:sag", new TabloSutunu("Durum"),
                 new TabloSutunu("Kimlik"),
-            }, satirlar2, i => Gezgin.Ac("musteri", s2Musteri[i]),
+            }, satirlar2, null, i => Gezgin.Ac("musteri", s2Musteri[i]),
                 bosYazi: "Dönemde eşiğin %80'ine ulaşan müşteri yok."),
             "Eşiğe yaklaşan ve aşan müşteriler (gün bazında, aynı TCKN/VKN birleştirilir)"));
 

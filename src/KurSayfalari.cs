@@ -5,9 +5,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using ALMERO.Arayuz;
-using ALMERO.Belge;
-using ALMERO.Veri;
+using CY.Arayuz;
+using CY.Belge;
+using CY.Veri;
 
 namespace HasDefter {
 
@@ -24,7 +24,7 @@ namespace HasDefter {
             // and the editing table are skipped in that mode.
             if (Hd.Metin(b.Al("vitrin")) == "1") {
                 var ic = VitrinPenceresi.Pano(app);
-                return new SayfaIcerigi(ic, "Vitrin fiyat ekranı") { AltBaslik = "Tablet / TV için fiyat panosu; tam ekranda 30 saniyede bir yenilenir", Aksiyonlar = { Ui.Buton("Tam ekran aç", "ana", ib: "dis_baglanti", tip: () => VitrinPenceresi.Ac(app)), Ui.Buton("Kur yönetimi", "hayalet", ib: "geri", tip: () => Gezgin.Sayfa("kur-vitrin")) } };
+                return new SayfaIcerigi(ic, "Vitrin fiyat ekranı") { AltBaslik = "Tablet / TV için fiyat panosu; tam ekranda 30 saniyede bir yenilenir", Aksiyonlar = { Ui.Buton("Tam ekran aç", "ana", etiket: "dis_baglanti", tiklandi: () => VitrinPenceresi.Ac(app)), Ui.Buton("Kur yönetimi", "hayalet", etiket: "geri", tiklandi: () => Gezgin.Sayfa("kur-vitrin")) } };
             }
             bool yetkili = Hd.Yetkili(app);
             // Rows keep their sira order, but the stable OrderBy pulls HAS to the top, because the
@@ -67,7 +67,7 @@ namespace HasDefter {
                 new TabloSutunu("Alış makası", true), new TabloSutunu("Satış makası", true), new TabloSutunu("Tip"),
                 new TabloSutunu("Alış", true), new TabloSutunu("Satış", true), new TabloSutunu("Güncelleme") }, satirlar, bosYazi: "Kur sembolü tanımlı değil.");
             if (yetkili) {
-                var kaydet = Ui.Buton("Kurları kaydet", "ana", ib: "kaydet", tip: () => {
+                var kaydet = Ui.Buton("Kurları kaydet", "ana", etiket: "kaydet", tiklandi: () => {
                     int sayi = 0;
                     // All symbols are saved in one database transaction, so a failure on any
                     // symbol leaves none of them changed. The success message and announcement run
@@ -104,7 +104,7 @@ namespace HasDefter {
                 // The USD/TL box is prefilled with the stored USD sell rate only when it is
                 // positive; otherwise it starts empty.
                 var usdTl = Ui.Sayi("USD / TL", usdOto > 0 ? usdOto : null, 4, null, false, null, null, 0); usdTl.SabitBasamak = false; // Kayıtlı USD satış kuru önceden dolu gelir
-                var doldur = Ui.Buton("HAS fiyatını türet", "ikincil", ib: "hesap", tip: () => {
+                var doldur = Ui.Buton("HAS fiyatını türet", "ikincil", etiket: "hesap", tiklandi: () => {
                     if (KayitIslemleri.Dene(app, () => app.Db.Islem(() => {
                         // An empty box counts as 0. Per the hint text the result is ons × USD/TL ÷
                         // 31.1035, so 2000 USD × 40 TL gives about 2572.06 TL per gram. Any
@@ -127,8 +127,8 @@ namespace HasDefter {
                     "Ons'tan has fiyatı türet", doldur));
             } else icerik.Children.Add(Ui.Kart(tablo, "Kurlar (yalnızca yönetici değiştirebilir)"));
             return new SayfaIcerigi(icerik) {
-                Aksiyonlar = { Ui.Buton("Vitrin ekranını aç", "ana", ib: "dis_baglanti", tip: () => VitrinPenceresi.Ac(app)),
-                    Ui.Buton("Kur sembolleri", "hayalet", ib: "liste", tip: () => Gezgin.Liste("kur")) }
+                Aksiyonlar = { Ui.Buton("Vitrin ekranını aç", "ana", etiket: "dis_baglanti", tiklandi: () => VitrinPenceresi.Ac(app)),
+                    Ui.Buton("Kur sembolleri", "hayalet", etiket: "liste", tiklandi: () => Gezgin.Liste("kur")) }
             };
         }
     }
