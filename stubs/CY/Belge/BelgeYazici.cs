@@ -1,0 +1,119 @@
+// Stand-in for the maker's framework (CY.Belge), which is not in the repository and cannot be had.
+// The maker's PDF renderer is not rebuilt: the writer produces one plain HTML page with the same
+// structure (head, two columns, boxes, tables, totals, notes, signatures, inline SVG).
+using System.Globalization;
+using System.Text;
+
+namespace CY.Belge;
+
+/// <summary>Writes a document top to bottom; column and box callbacks write into the same page.</summary>
+public sealed class BelgeYazici
+{
+    readonly StringBuilder _g = new();
+    readonly string _firma, _baslik, _altBaslik, _tarih;
+    readonly string? _belgeNo;
+
+    public BelgeYazici(string firma, string baslik, string altBaslik, string? belgeNo, DateTime tarih)
+    {
+        (_firma, _baslik, _altBaslik, _belgeNo) = (firma, baslik, altBaslik, belgeNo);
+        _tarih = tarih.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
+    }
+
+    const string Stil = "body{font-family:sans-serif;font-size:12px;margin:24px}header{border-bottom:2px solid #333;margin-bottom:12px}"
+        + ".firma{font-weight:bold;font-size:16px}h1{font-size:18px;margin:4px 0}.iki{display:flex;gap:16px;margin:8px 0}"
+        + ".iki>div{flex:1}.kutu{border:1px solid #999;padding:6px;margin:6px 0}.kutu h2{font-size:13px;margin:0 0 4px}"
+        + "table{border-collapse:collapse;width:100%;margin:6px 0}th,td{border:1px solid #bbb;padding:3px;text-align:left;vertical-align:top}"
+        + ".tanim td,.toplam td{border:none}.sag{text-align:right}.toplam{width:auto;margin-left:auto}.not{font-size:11px;color:#444}"
+        + ".imzalar{display:flex;gap:32px;margin-top:32px}.imza{flex:1;text-align:center}.imza .cizgi{border-top:1px solid #333;margin-top:40px}"
+        + ".svg svg{height:100%;width:auto}";
+
+    /// <summary>The whole page.</summary>
+    public string Html =>
+        "<!DOCTYPE html>\n<html lang=\"tr\"><head><meta charset=\"utf-8\"><title>" + Duz(_baslik) + "</title><style>" + Stil
+        + "</style></head>\n<body><header><div class=\"firma\">" + Duz(_firma) + "</div><h1>" + Duz(_baslik) + "</h1><div>"
+        + Duz(_altBaslik) + "</div><div>" + (_belgeNo is null ? "" : Duz(_belgeNo) + " · ") + _tarih + "</div></header>\n"
+        + _g + "</body></html>\n";
+
+    public void IkiSutun(Action<BelgeYazici> sol, Action<BelgeYazici> sag)
+    {
+        _g.Append("<div class=\"iki\"><div>");
+        sol(this);
+        _g.Append("</div><div>");
+        sag(this);
+        _g.Append("</div></div>\n");
+    }
+
+    public void Kutu(string baslik, Action<BelgeYazici> icerik)
+    {
+        _g.Append("<div class=\"kutu\"><h2>").Append(Bicimle(baslik)).Append("</h2>");
+        icerik(this);
+        _g.Append("</div>\n");
+    }
+
+    public void TanimTablosu(IEnumerable<(string Etiket, string Deger)> satirlar) => Ciftler("tanim", satirlar);
+
+    public void Toplamlar(IEnumerable<(string Etiket, string Deger)> satirlar) => Ciftler("toplam", satirlar);
+
+    void Ciftler(string sinif, IEnumerable<(string Etiket, string Deger)> satirlar)
+    {
+        _g.Append("<table class=\"").Append(sinif).Append("\">");
+        foreach (var (e, d) in satirlar)
+            _g.Append("<tr><td>").Append(Bicimle(e)).Append("</td><td").Append(sinif == "toplam" ? " class=\"sag\"" : "")
+                .Append('>').Append(Bicimle(d)).Append("</td></tr>");
+        _g.Append("</table>\n");
+    }
+
+    public void Tablo(string[] basliklar, List<IReadOnlyList<string>> satirlar, int[] sagaYasli)
+    {
+        string Td(string etiket, int i) => "<" + etiket + (sagaYasli.Contains(i) ? " class=\"sag\">" : ">");
+        _g.Append("<table class=\"veri\"><tr>");
+        for (var i = 0; i < basliklar.Length; i++) _g.Append(Td("th", i)).Append(Bicimle(basliklar[i])).Append("</th>");
+        _g.Append("</tr>");
+        foreach (var s in satirlar)
+        {
+            _g.Append("<tr>");
+            for (var i = 0; i < s.Count; i++) _g.Append(Td("td", i)).Append(Bicimle(s[i])).Append("</td>");
+            _g.Append("</tr>");
+        }
+        _g.Append("</table>\n");
+    }
+
+    public void Not(string metin) => _g.Append("<p class=\"not\">").Append(Bicimle(metin)).Append("</p>\n");
+
+    public void Paragraf(string metin) => _g.Append("<p>").Append(Bicimle(metin)).Append("</p>\n");
+
+    public void Imzalar(params Imza[] imzalar)
+    {
+        _g.Append("<div class=\"imzalar\">");
+        foreach (var i in imzalar)
+            _g.Append("<div class=\"imza\"><div>").Append(Duz(i.Baslik)).Append("</div><div><b>").Append(Duz(i.Ad))
+                .Append("</b></div><div class=\"cizgi\">").Append(Duz(i.Aciklama ?? "")).Append("</div></div>");
+        _g.Append("</div>\n");
+    }
+
+    /// <summary>An inline SVG image drawn at the given height (points).</summary>
+    public void Svg(string svg, int yukseklik) =>
+        _g.Append("<div class=\"svg\" style=\"height:").Append(yukseklik).Append("pt\">").Append(svg).Append("</div>\n");
+
+    public void Cizgi() => _g.Append("<hr>\n");
+
+    static string Duz(string metin) =>
+        metin.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+
+    /// <summary>Markup → HTML: escaped text, **bold**, "\n" a break; a backslash makes the next character literal.</summary>
+    static string Bicimle(string metin)
+    {
+        var s = new StringBuilder();
+        var kalin = false;
+        for (var i = 0; i < metin.Length; i++)
+        {
+            var c = metin[i];
+            if (c == '\\' && i + 1 < metin.Length) s.Append(Duz(metin[++i].ToString()));
+            else if (c == '*' && i + 1 < metin.Length && metin[i + 1] == '*') { s.Append(kalin ? "</b>" : "<b>"); kalin = !kalin; i++; }
+            else if (c == '\n') s.Append("<br>");
+            else s.Append(Duz(c.ToString()));
+        }
+        if (kalin) s.Append("</b>");
+        return s.ToString();
+    }
+}
