@@ -103,10 +103,7 @@ public static partial class Hd
     /// <summary>Derives the raw prices of a has-based symbol from HAS, applies the spreads, stamps the time.</summary>
     public static void KurOnce(Kayit k, Kayit? eski, Uygulama app)
     {
-        string sembol = k.Metin("sembol").Trim().ToUpperInvariant();
-        k["sembol"] = sembol;
-        app.Dogrula(app.Db.DegerTam("SELECT COUNT(*) FROM `kur` WHERE `sembol` = ? AND `id` <> ?", sembol, eski?.Id ?? 0) == 0,
-            $"{sembol} sembolü zaten tanımlı.");
+        k["sembol"] = k.Metin("sembol").Trim().ToUpperInvariant();
         if (k.Metin("kaynak") == "has_bazli")
         {
             decimal hk = k.Ondalik("has_karsiligi");
@@ -172,7 +169,6 @@ public static partial class Hd
         if (Cevir.Bos(u["maliyet_milyem"])) u["maliyet_milyem"] = u.Tam("milyem");
         if (u["iscilik_tl"] is null or "") u["iscilik_tl"] = tanim?.Ondalik("iscilik_tl") ?? 0;
         decimal net = Yuvarla(u.Ondalik("brut_gram") - u.Ondalik("tas_gram"), 3);
-        app.Dogrula(net >= 0, "Taş gramı brüt gramdan büyük olamaz.");
         u["net_gram"] = net;
         u["has_gram"] = Yuvarla(net * u.Tam("milyem") / 1000m, 3);
         if (Cevir.Bos(u["giris_tarihi"])) u["giris_tarihi"] = Tr.Bugun();
@@ -337,7 +333,6 @@ public static partial class Hd
         if (Cevir.Bos(h["cins"])) h["cins"] = "TL";
         app.Dogrula(CariCinsleri.Contains(h.Metin("cins")), "Cins TL, USD, EUR ya da HAS olmalı.");
         decimal miktar = h.Ondalik("miktar");
-        app.Dogrula(miktar >= 0, "Miktar eksi olamaz; hareket türünü değiştirin.");
         bool borc = BorcTurleri.Contains(tur);
         h["borc"] = borc ? miktar : 0m;
         h["alacak"] = borc ? 0m : miktar;

@@ -71,8 +71,7 @@ public static class Baslat
         {
             app?.Db.Dispose();
             SqliteConnection.ClearAllPools();
-            foreach (var ek in new[] { "", "-wal", "-shm" })
-                try { File.Delete(yol + ek); } catch (IOException) { }
+            try { File.Delete(yol); } catch (IOException) { }
         }
     }
 

@@ -19,8 +19,6 @@ public sealed class Db : IDisposable
         Yol = yol;
         baglanti = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = yol }.ToString());
         baglanti.Open();
-        Calistir("PRAGMA journal_mode = WAL");
-        Calistir("PRAGMA synchronous = NORMAL");
     }
 
     public long DegerTam(string sql, params object?[] p) => Cevir.Tam(Deger(sql, p));
