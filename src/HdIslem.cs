@@ -75,7 +75,7 @@ public static partial class Hd
                     decimal stok = TanimStok(app, t, islemId);
                     if (satilan[t.Id] > stok) throw new Hata($"{ad}: stokta {stok:0} adet var, {satilan[t.Id]} adet satılamaz.");
                 }
-                long mil = app.Db.DegerTam("SELECT `milyem` FROM `ayar_tanim` WHERE `id` = ?", t.Tam("ayar_id"));
+                long mil = (long)AyarMilyem(app, t["ayar_id"]);
                 var kur = Cevir.Bos(t["kur_id"]) ? null : app.Bul("kur", t.Tam("kur_id"));
                 s = IslemSatiri(yon, t.Tam("ayar_id"), adet, adet * t.Ondalik("standart_brut_gram"), 0, mil, mil,
                     Yuvarla(adet * (kur?.Ondalik(yon + "_fiyat") ?? 0), 2));
