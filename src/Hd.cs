@@ -11,7 +11,6 @@ namespace HasDefter;
 public static partial class Hd
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-    static readonly CultureInfo TrK = CultureInfo.GetCultureInfo("tr-TR");
     static readonly KaydetSecenek Sessiz = KaydetSecenek.SessizSecenek;
 
     // ---------- small shared helpers ----------
@@ -22,16 +21,16 @@ public static partial class Hd
         : Cevir.Ondalik(x);
     public static string Metin(object? x) => Cevir.Metin(x);
     public static decimal Yuvarla(decimal x, int basamak) => Math.Round(x, basamak, MidpointRounding.AwayFromZero);
-    public static string Gram(decimal gram, int basamak = 3) => Yuvarla(gram, basamak).ToString("N" + basamak, TrK) + " g";
+    public static string Gram(decimal gram, int basamak = 3) => Tr.SayiBicim(gram, basamak) + " g";
     public static string Gun(object? tarihSaat) => Metin(tarihSaat) is { Length: > 10 } s ? s[..10] : Metin(tarihSaat);
 
     public static string MiktarBicim(decimal miktar, string birim) => birim switch
     {
         "g" => Gram(miktar),
-        "adet" => miktar.ToString("N0", TrK) + " adet",
-        "USD" => miktar.ToString("N2", TrK) + " $",
-        "EUR" => miktar.ToString("N2", TrK) + " €",
-        _ => miktar.ToString("N2", TrK) + " ₺",
+        "adet" => Tr.SayiBicim(miktar, 0) + " adet",
+        "USD" => Tr.SayiBicim(miktar) + " $",
+        "EUR" => Tr.SayiBicim(miktar) + " €",
+        _ => Tr.ParaBicim(miktar),
     };
 
     /// <summary>A wa.me link for a Turkish mobile number (05xx…, 5xx…, +905xx…), else null.</summary>

@@ -37,8 +37,6 @@ public static class Tr
     {
         "year" => t.AddYears(n),
         "month" => t.AddMonths(n),
-        "hour" => t.AddHours(n),
-        "minute" => t.AddMinutes(n),
         _ => t.AddDays(n),
     };
 
