@@ -40,9 +40,10 @@ public static class Cevir
             case double d: return double.IsFinite(d) ? Convert.ToDecimal(d) : 0;
             case string s:
                 s = s.Trim();
-                if (decimal.TryParse(s, NumberStyles.Number | NumberStyles.AllowExponent, Inv, out var v)) return v;
-                // A Turkish-formatted number ("1.234,56") is read too.
-                return decimal.TryParse(s, NumberStyles.Number, CultureInfo.GetCultureInfo("tr-TR"), out v) ? v : 0;
+                // A comma is the Turkish decimal comma ("0,05", "1.234,56"); else the invariant form the program stores.
+                var (ilk, ikinci) = s.Contains(',') ? (Tr.Sayilar, Inv.NumberFormat) : (Inv.NumberFormat, Tr.Sayilar);
+                const NumberStyles Bicim = NumberStyles.Number | NumberStyles.AllowExponent;
+                return decimal.TryParse(s, Bicim, ilk, out var v) || decimal.TryParse(s, Bicim, ikinci, out v) ? v : 0;
             case IConvertible c:
                 try { return c.ToDecimal(Inv); } catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException) { return 0; }
             default: return 0;

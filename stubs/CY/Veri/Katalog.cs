@@ -69,6 +69,8 @@ public sealed class Alan
     public string? Iliski { get; set; }
     /// <summary>The prefix of a running number ("sira").</summary>
     public string? Onek { get; set; }
+    /// <summary>The value a new record gets when it is left out.</summary>
+    public long? Varsayilan { get; set; }
 
     static readonly string[] Bicimler = ["yyyy-MM-dd", "dd.MM.yyyy", "d.M.yyyy", "yyyy-MM-dd HH:mm:ss", "dd/MM/yyyy"];
 

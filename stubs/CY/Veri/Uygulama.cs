@@ -190,12 +190,15 @@ public sealed class Uygulama
             foreach (var (alan, f) in l) k[alan] = f(k, this);
     }
 
-    /// <summary>Fills the fields left out (missing or null) from the registered defaults.</summary>
+    /// <summary>Fills the fields left out (missing or null) from the registered defaults, then the catalogue's.</summary>
     public void VarsayilanlariUygula(string varlik, Kayit k)
     {
         if (Davranis.Varsayilanlar.TryGetValue(varlik, out var d))
             foreach (var (alan, f) in d)
                 if (k[alan] is null) k[alan] = f(this);
+        if (Katalog.Varliklar.TryGetValue(varlik, out var v))
+            foreach (var a in v.Alanlar.Values)
+                if (a.Varsayilan is { } x && k[a.Ad] is null) k[a.Ad] = x;
     }
 
     /// <summary>The record's display field; "kullanici" gives the user's name; "" when none.</summary>

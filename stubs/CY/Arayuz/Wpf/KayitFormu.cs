@@ -41,7 +41,7 @@ internal static class KayitFormu
             foreach (var (ad, e) in editorler) k[ad] = e.Oku();
             try
             {
-                sonuc = app.Kaydet(varlik, k, id, kalemler?.Oku());  // announces the record itself
+                sonuc = app.Kaydet(varlik, k, id, kalemler?.Degisen());  // announces the record itself
                 pencere.DialogResult = true;
             }
             catch (DogrulamaHatasi e) { hata.Child = Ui.Uyari(string.Join("\n", e.Hatalar.Values), "hata"); }
@@ -83,7 +83,7 @@ internal static class KayitFormu
                 var e = Ui.Secim(etiket, (a.Secenekler ?? new()).Select(x => new SecimOgesi(x.Key, x.Value)), Cevir.Metin(deger), "—");
                 return (e, () => e.SeciliDeger);
             case "ref" when a.Iliski is not null:
-                var r = Ui.AramaliSecim(etiket, [new SecimOgesi("", "—"), .. RefOgeleri(app, a.Iliski)],
+                var r = Ui.AramaliSecim(etiket, [new SecimOgesi("", "—"), .. RefOgeleri(app, a.Iliski, deger)],
                     Cevir.Bos(deger) ? "" : Cevir.Tam(deger).ToString(Inv), "Aramak için yazın");
                 return (r, () => r.SeciliDeger is { } x ? long.Parse(x, Inv) : null);
             default:
@@ -92,20 +92,24 @@ internal static class KayitFormu
         }
     }
 
-    /// <summary>The records a reference may point to (users from the user table), by their display names.</summary>
-    static IEnumerable<SecimOgesi> RefOgeleri(Uygulama app, string iliski)
+    /// <summary>The records a reference may point to (users from the user table), by their display names:
+    /// the newest 1,000 and the current value.</summary>
+    static IEnumerable<SecimOgesi> RefOgeleri(Uygulama app, string iliski, object? deger)
     {
         if (iliski == "kullanici")
             return app.Db.Satirlar("SELECT `id`, `ad` FROM `kullanici` ORDER BY `ad`").Select(k => new SecimOgesi(k.Id.ToString(Inv), k.Metin("ad")));
         var gorunum = app.Varlik(iliski).Gorunum;
-        return app.Listele(iliski, null, "id ASC", 1000)
-            .Select(k => new SecimOgesi(k.Id.ToString(Inv), gorunum is not null && k.Metin(gorunum) is { Length: > 0 } g ? g : "#" + k.Id));
+        var kayitlar = app.Listele(iliski, null, "id DESC", 1000);
+        if (!Cevir.Bos(deger) && kayitlar.All(k => k.Id != Cevir.Tam(deger)) && app.Bul(iliski, Cevir.Tam(deger)) is { } mevcut)
+            kayitlar.Insert(0, mevcut);
+        return kayitlar.Select(k => new SecimOgesi(k.Id.ToString(Inv), gorunum is not null && k.Metin(gorunum) is { Length: > 0 } g ? g : "#" + k.Id));
     }
 
     /// <summary>The line list of an entity with lines: a row of editors per line, add and remove.</summary>
     sealed class SatirListesi
     {
         readonly List<(Grid Satir, List<(string Ad, Func<object?> Oku)> Okuyucular)> satirlar = new();
+        readonly List<Kayit> ilk;
         public UIElement Gorunum { get; }
 
         public SatirListesi(Uygulama app, Dictionary<string, Alan> alanlar, IEnumerable<Kayit> mevcut)
@@ -148,12 +152,20 @@ internal static class KayitFormu
                 satirlar.Add((g, okuyucular));
             }
             foreach (var r in mevcut) Ekle(r);
+            ilk = Oku();
             Gorunum = Ui.Kart(Ui.Dikey(8,
                 new ScrollViewer { Content = liste, HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Disabled },
                 Ui.Buton("Satır ekle", "ikincil", "ekle", () => Ekle(new Kayit()))), "Kalemler");
         }
 
-        public List<Kayit> Oku() => satirlar.Select(s =>
+        /// <summary>The lines when the user added, removed or edited one; else null, so only the header is saved.</summary>
+        public List<Kayit>? Degisen()
+        {
+            var simdi = Oku();
+            return simdi.Count == ilk.Count && simdi.Zip(ilk).All(x => x.First.All(a => Cevir.Metin(a.Value) == x.Second.Metin(a.Key))) ? null : simdi;
+        }
+
+        List<Kayit> Oku() => satirlar.Select(s =>
         {
             var k = new Kayit();
             foreach (var (ad, oku) in s.Okuyucular) k[ad] = oku();
