@@ -54,7 +54,7 @@ public static partial class Hd
             ?? throw new Hata("Katalog dosyası bulunamadı.");
         string json = new StreamReader(akis).ReadToEnd();
         app.KatalogYukle(json);
-        var temel = JsonNode.Parse(json, documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })?["temel"];
+        var temel = JsonNode.Parse(json)?["temel"];
         if (temel is null) return;
         app.Db.Islem(() =>
         {
@@ -84,8 +84,6 @@ public static partial class Hd
                 {
                     JsonValueKind.String => d.GetValue<string>(),
                     JsonValueKind.Number => d.GetValue<decimal>() is var m && m == decimal.Truncate(m) ? (long)m : m,
-                    JsonValueKind.True => 1L,
-                    JsonValueKind.False => 0L,
                     _ => null,
                 };
             yield return k;

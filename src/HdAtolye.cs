@@ -51,7 +51,7 @@ public static partial class Hd
             ["tarih"] = k.Metin("tarih"), ["musteri_id"] = k.Tam("atolye_id"), ["tur"] = tur, ["cins"] = cins,
             ["miktar"] = miktar, ["is_emri_id"] = k.Id, ["belge_no"] = belge,
             ["aciklama"] = aciklama + ": " + k.Metin("urun_aciklama"),
-        }, s: KaydetSecenek.SessizSecenek);
+        }, s: Sessiz);
         decimal fire = k.Ondalik("fire_has");
         if (fire != 0) Yaz(fire > 0 ? "atolye_fire" : "atolye_fire_iade", "HAS", Math.Abs(fire), "Atölye firesi");
         if (k.Ondalik("atolye_iscilik") > 0) Yaz("atolye_iscilik", "TL", k.Ondalik("atolye_iscilik"), "Atölye işçiliği");

@@ -1,9 +1,9 @@
-using System.Globalization;
 using System.Text;
 using ZXing.OneD;
 
 namespace HasDefter;
 
+// Hd, part 4: the barcode image on labels.
 public static partial class Hd
 {
     /// <summary>The Code 128 barcode of the text as an SVG image (one unit per module, quiet zone of 10 on each side).</summary>
@@ -13,7 +13,7 @@ public static partial class Hd
         bool[] moduller = new Code128Writer().encode(barkod);
         int bosluk = 10, genislik = moduller.Length + 2 * bosluk;
         var s = new StringBuilder();
-        s.Append("<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 ").Append(genislik.ToString(CultureInfo.InvariantCulture))
+        s.Append("<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 ").Append(genislik.ToString(Inv))
             .Append(" 30\" shape-rendering=\"crispEdges\"><rect width=\"100%\" height=\"100%\" fill=\"#fff\"/>");
         // Neighbouring black modules make one bar.
         for (var i = 0; i < moduller.Length; i++)

@@ -220,7 +220,7 @@ public static partial class Hd
         {
             ["tarih_saat"] = i["tarih_saat"], ["kasa_id"] = kasaId, ["yon"] = yon, ["odeme_turu"] = tur,
             ["miktar"] = miktar, ["kur"] = kur, ["aciklama"] = aciklama, ["islem_id"] = i.Id,
-        }, s: KaydetSecenek.SessizSecenek);
+        }, s: Sessiz);
 
     public static void IslemSonra(Kayit i, Kayit? eski, Uygulama app)
     {
@@ -264,7 +264,7 @@ public static partial class Hd
             ["miktar"] = has ? Yuvarla(BolVeyaSifir(Math.Abs(kalan), i.Ondalik("has_satis_kuru")), 3) : Math.Abs(kalan),
             ["vade_tarihi"] = kalan > 0 ? Tr.TarihEkle(tarih, (int)vade) : null,
             ["aciklama"] = belge + (kalan > 0 ? " kalan borç" : " kalan alacak"), ["islem_id"] = id, ["belge_no"] = belge,
-        }, s: KaydetSecenek.SessizSecenek);
+        }, s: Sessiz);
     }
 
     public static void IslemSilOnce(Kayit i, Uygulama app) =>
@@ -333,7 +333,7 @@ public static partial class Hd
     {
         // Identity recorded: a transaction that waits for it is completed, with its cash and account effects.
         if (!Cevir.Bos(m["islem_id"]) && app.Bul("islem", m.Tam("islem_id")) is { } i && i.Metin("durum") == "kimlik_bekliyor")
-            app.Kaydet("islem", new Kayit { ["durum"] = "tamamlandi" }, i.Id, null, KaydetSecenek.SessizSecenek);
+            app.Kaydet("islem", new Kayit { ["durum"] = "tamamlandi" }, i.Id, null, Sessiz);
     }
 
     public static void MasakSilOnce(Kayit m, Uygulama app)

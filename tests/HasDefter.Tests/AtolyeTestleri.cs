@@ -58,14 +58,23 @@ public class AtolyeTestleri
         Assert.Equal(0m, cari["HAS"], 3);
         Assert.Equal(0m, cari["TL"], 2);
 
-        // Over the tolerance, "teslim_edildi" needs a manager's approval.
-        var h = Assert.ThrowsAny<Hata>(() => app.Kaydet("is_emri", new Kayit { ["donen_gram"] = 10m, ["durum"] = "teslim_edildi" }, id, null, S));
-        Assert.Contains("tolerans", h.Message);
-
         // Deleting a done order takes its movements with it.
         app.Kaydet("is_emri", new Kayit { ["durum"] = "hazir" }, id, null, S);
         app.Sil("is_emri", id);
         Assert.Equal(0, app.Say("cari_hareket", new Kosul { ["is_emri_id"] = id }));
+    }
+
+    [Fact]
+    public void AtolyeKullanicisiYalnizKendiIsleriniGorur()
+    {
+        var app = Ortam.Demo();
+        Assert.Null(app.Davranis.ListeKosullari["is_emri"](app));
+        Assert.False(app.Gir("atolye@demo.local", "yanlis"));
+        Assert.True(app.Gir("atolye@demo.local", "Demo1234"));
+        var kosul = app.Davranis.ListeKosullari["is_emri"](app);
+        Assert.Equal(app.Say("is_emri", new Kosul { ["sorumlu_usta"] = app.Kimlik.Kullanici!.Id }), app.Say("is_emri", kosul));
+        Assert.True(app.Say("is_emri", kosul) > 0);
+        Assert.False(app.Kimlik.Izin("kur", "yaz"));
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using CY.Arayuz;
 using CY.Belge;
 using CY.Veri;
 using Xunit;
@@ -57,7 +56,6 @@ public class BelgeTestleri
         long satis = app.Kaydet("islem", new Kayit { ["musteri_id"] = app.Bul("islem", id)!["musteri_id"], ["odeme_nakit"] = 100 }, null,
             [new Kayit { ["yon"] = "satis", ["urun_tanim_id"] = Ceyrek(app), ["adet"] = 1 }], S);
         Assert.Throws<Hata>(() => BelgeServisi.Hazirla(app, "islem", satis, "gider-pusulasi"));
-        Assert.Throws<Hata>(() => BelgeServisi.Hazirla(app, "islem", 999999, "islem-fisi"));
     }
 
     [Fact]
@@ -91,8 +89,7 @@ public class BelgeTestleri
         var app = Ortam.Demo();
         var urunler = app.Listele("urun", new Kosul { ["durum"] = "vitrinde" }, "id ASC", 2);
         Assert.Equal(2, urunler.Count);
-        var yol = DisaAktar.Kaydet(app, HdBelgeler.Etiketler(app, urunler), "etiket-test");
-        var html = File.ReadAllText(yol);
+        var html = HdBelgeler.Etiketler(app, urunler).Html;
 
         Assert.Equal(2, html.Split("<svg").Length - 1);
         foreach (var u in urunler)

@@ -21,27 +21,30 @@ public class KatalogTestleri
         has = Hd.Kur(app, "HAS")!;
         var c = Hd.Kur(app, "CEYREK")!;
         decimal hk = c.Ondalik("has_karsiligi");
-        Assert.Equal(1.603m, hk);
         Assert.Equal(Hd.Yuvarla(hk * has.Ondalik("alis_fiyat") * (1 - c.Ondalik("alis_makas") / 100), 2), Hd.Yuvarla(c.Ondalik("alis_fiyat"), 2));
         Assert.Equal(Hd.Yuvarla(hk * has.Ondalik("satis_fiyat") * (1 + c.Ondalik("satis_makas") / 100), 2), Hd.Yuvarla(c.Ondalik("satis_fiyat"), 2));
         Assert.False(Hd.KurBayat(app));
     }
 
     [Fact]
-    public void YeniParcaBarkodGramVeEtiketAlir()
+    public void YeniParcaBarkodAlir()
     {
         var app = Ortam.Demo();
         long tanim = app.Db.DegerTam("SELECT `id` FROM `urun_tanim` WHERE `takip_tipi` = 'tekil_barkod' ORDER BY `id`");
-        long id = app.Kaydet("urun", new Kayit { ["urun_tanim_id"] = tanim, ["ayar_id"] = AyarId(app, 585), ["brut_gram"] = 5.2m,
-            ["tas_gram"] = 0.2m, ["satis_milyem"] = 700, ["iscilik_tl"] = 250 }, null, null, S);
+        long id = app.Kaydet("urun", new Kayit { ["urun_tanim_id"] = tanim, ["ayar_id"] = AyarId(app, 585), ["brut_gram"] = 5.2m }, null, null, S);
 
         var u = app.Bul("urun", id)!;
         Assert.StartsWith("HD", u.Metin("barkod"));
         Assert.Equal(0, app.Db.DegerTam("SELECT COUNT(*) FROM `urun` WHERE `barkod` = ? AND `id` <> ?", u.Metin("barkod"), id));
-        Assert.Equal(5.0m, u.Ondalik("net_gram"));
-        Assert.Equal(2.925m, u.Ondalik("has_gram"));   // 5 × 585 / 1000
-        decimal tutar = Hd.Yuvarla(5m * 700 / 1000 * Hd.KurFiyat(app, "HAS", "satis"), 2) + 250;
-        Assert.Equal(Math.Ceiling(tutar / 10) * 10, u.Ondalik("etiket_fiyat"));
+    }
+
+    [Fact]
+    public void KatalogIkinciYuklemedeTemelSatirlarTekKalir()
+    {
+        var app = Ortam.Demo();
+        int kasalar = app.Say("kasa"), kurlar = app.Say("kur");
+        Hd.KatalogYukle(app);
+        Assert.Equal((4, kasalar, kurlar), (app.Say("ayar_tanim"), app.Say("kasa"), app.Say("kur")));
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 // Stand-in for the maker's framework (CY.Arayuz): a sector (its brand, welcome texts, behaviour and
 // screen scenarios) and what the start needs to know of it.
-using System.Globalization;
 using CY.Veri;
 
 namespace CY.Arayuz;
@@ -50,7 +49,6 @@ public sealed class EkranSenaryosu
     {
         null => new(),
         IDictionary<string, object?> d => new(d),
-        IDictionary<string, string> d => d.ToDictionary(x => x.Key, x => (object?)x.Value),
         _ => nesne.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(nesne)),
     };
 }

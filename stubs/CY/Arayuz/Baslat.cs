@@ -67,12 +67,15 @@ public static class Baslat
             Console.WriteLine($"{gecen} passed, {kalan} failed");
             return kalan;
         }
-        finally
-        {
-            app?.Db.Dispose();
-            SqliteConnection.ClearAllPools();
-            try { File.Delete(yol); } catch (IOException) { }
-        }
+        finally { Kapat(app, yol); }
+    }
+
+    /// <summary>Closes a temporary database and deletes its file.</summary>
+    public static void Kapat(Uygulama? app, string yol)
+    {
+        app?.Db.Dispose();
+        SqliteConnection.ClearAllPools();
+        try { File.Delete(yol); } catch (IOException) { }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

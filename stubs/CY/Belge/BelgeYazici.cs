@@ -9,14 +9,14 @@ namespace CY.Belge;
 /// <summary>Writes a document top to bottom; column and box callbacks write into the same page.</summary>
 public sealed class BelgeYazici
 {
-    readonly StringBuilder _g = new();
-    readonly string _firma, _baslik, _altBaslik, _tarih;
-    readonly string? _belgeNo;
+    readonly StringBuilder govde = new();
+    readonly string firma, baslik, altBaslik, tarih;
+    readonly string? belgeNo;
 
     public BelgeYazici(string firma, string baslik, string altBaslik, string? belgeNo, DateTime tarih)
     {
-        (_firma, _baslik, _altBaslik, _belgeNo) = (firma, baslik, altBaslik, belgeNo);
-        _tarih = tarih.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
+        (this.firma, this.baslik, this.altBaslik, this.belgeNo) = (firma, baslik, altBaslik, belgeNo);
+        this.tarih = tarih.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
     }
 
     const string Stil = "body{font-family:sans-serif;font-size:12px;margin:24px}header{border-bottom:2px solid #333;margin-bottom:12px}"
@@ -29,25 +29,25 @@ public sealed class BelgeYazici
 
     /// <summary>The whole page.</summary>
     public string Html =>
-        "<!DOCTYPE html>\n<html lang=\"tr\"><head><meta charset=\"utf-8\"><title>" + Duz(_baslik) + "</title><style>" + Stil
-        + "</style></head>\n<body><header><div class=\"firma\">" + Duz(_firma) + "</div><h1>" + Duz(_baslik) + "</h1><div>"
-        + Duz(_altBaslik) + "</div><div>" + (_belgeNo is null ? "" : Duz(_belgeNo) + " · ") + _tarih + "</div></header>\n"
-        + _g + "</body></html>\n";
+        "<!DOCTYPE html>\n<html lang=\"tr\"><head><meta charset=\"utf-8\"><title>" + Duz(baslik) + "</title><style>" + Stil
+        + "</style></head>\n<body><header><div class=\"firma\">" + Duz(firma) + "</div><h1>" + Duz(baslik) + "</h1><div>"
+        + Duz(altBaslik) + "</div><div>" + (belgeNo is null ? "" : Duz(belgeNo) + " · ") + tarih + "</div></header>\n"
+        + govde + "</body></html>\n";
 
     public void IkiSutun(Action<BelgeYazici> sol, Action<BelgeYazici> sag)
     {
-        _g.Append("<div class=\"iki\"><div>");
+        govde.Append("<div class=\"iki\"><div>");
         sol(this);
-        _g.Append("</div><div>");
+        govde.Append("</div><div>");
         sag(this);
-        _g.Append("</div></div>\n");
+        govde.Append("</div></div>\n");
     }
 
     public void Kutu(string baslik, Action<BelgeYazici> icerik)
     {
-        _g.Append("<div class=\"kutu\"><h2>").Append(Bicimle(baslik)).Append("</h2>");
+        govde.Append("<div class=\"kutu\"><h2>").Append(Bicimle(baslik)).Append("</h2>");
         icerik(this);
-        _g.Append("</div>\n");
+        govde.Append("</div>\n");
     }
 
     public void TanimTablosu(IEnumerable<(string Etiket, string Deger)> satirlar) => Ciftler("tanim", satirlar);
@@ -56,46 +56,46 @@ public sealed class BelgeYazici
 
     void Ciftler(string sinif, IEnumerable<(string Etiket, string Deger)> satirlar)
     {
-        _g.Append("<table class=\"").Append(sinif).Append("\">");
+        govde.Append("<table class=\"").Append(sinif).Append("\">");
         foreach (var (e, d) in satirlar)
-            _g.Append("<tr><td>").Append(Bicimle(e)).Append("</td><td").Append(sinif == "toplam" ? " class=\"sag\"" : "")
+            govde.Append("<tr><td>").Append(Bicimle(e)).Append("</td><td").Append(sinif == "toplam" ? " class=\"sag\"" : "")
                 .Append('>').Append(Bicimle(d)).Append("</td></tr>");
-        _g.Append("</table>\n");
+        govde.Append("</table>\n");
     }
 
     public void Tablo(string[] basliklar, List<IReadOnlyList<string>> satirlar, int[] sagaYasli)
     {
         string Td(string etiket, int i) => "<" + etiket + (sagaYasli.Contains(i) ? " class=\"sag\">" : ">");
-        _g.Append("<table class=\"veri\"><tr>");
-        for (var i = 0; i < basliklar.Length; i++) _g.Append(Td("th", i)).Append(Bicimle(basliklar[i])).Append("</th>");
-        _g.Append("</tr>");
+        govde.Append("<table class=\"veri\"><tr>");
+        for (var i = 0; i < basliklar.Length; i++) govde.Append(Td("th", i)).Append(Bicimle(basliklar[i])).Append("</th>");
+        govde.Append("</tr>");
         foreach (var s in satirlar)
         {
-            _g.Append("<tr>");
-            for (var i = 0; i < s.Count; i++) _g.Append(Td("td", i)).Append(Bicimle(s[i])).Append("</td>");
-            _g.Append("</tr>");
+            govde.Append("<tr>");
+            for (var i = 0; i < s.Count; i++) govde.Append(Td("td", i)).Append(Bicimle(s[i])).Append("</td>");
+            govde.Append("</tr>");
         }
-        _g.Append("</table>\n");
+        govde.Append("</table>\n");
     }
 
-    public void Not(string metin) => _g.Append("<p class=\"not\">").Append(Bicimle(metin)).Append("</p>\n");
+    public void Not(string metin) => govde.Append("<p class=\"not\">").Append(Bicimle(metin)).Append("</p>\n");
 
-    public void Paragraf(string metin) => _g.Append("<p>").Append(Bicimle(metin)).Append("</p>\n");
+    public void Paragraf(string metin) => govde.Append("<p>").Append(Bicimle(metin)).Append("</p>\n");
 
     public void Imzalar(params Imza[] imzalar)
     {
-        _g.Append("<div class=\"imzalar\">");
+        govde.Append("<div class=\"imzalar\">");
         foreach (var i in imzalar)
-            _g.Append("<div class=\"imza\"><div>").Append(Duz(i.Baslik)).Append("</div><div><b>").Append(Duz(i.Ad))
+            govde.Append("<div class=\"imza\"><div>").Append(Duz(i.Baslik)).Append("</div><div><b>").Append(Duz(i.Ad))
                 .Append("</b></div><div class=\"cizgi\">").Append(Duz(i.Aciklama ?? "")).Append("</div></div>");
-        _g.Append("</div>\n");
+        govde.Append("</div>\n");
     }
 
     /// <summary>An inline SVG image drawn at the given height (points).</summary>
     public void Svg(string svg, int yukseklik) =>
-        _g.Append("<div class=\"svg\" style=\"height:").Append(yukseklik).Append("pt\">").Append(svg).Append("</div>\n");
+        govde.Append("<div class=\"svg\" style=\"height:").Append(yukseklik).Append("pt\">").Append(svg).Append("</div>\n");
 
-    public void Cizgi() => _g.Append("<hr>\n");
+    public void Cizgi() => govde.Append("<hr>\n");
 
     static string Duz(string metin) =>
         metin.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");

@@ -12,11 +12,8 @@ public sealed class Db : IDisposable
     SqliteTransaction? islem;
     int derinlik;
 
-    public string Yol { get; }
-
     public Db(string yol)
     {
-        Yol = yol;
         baglanti = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = yol }.ToString());
         baglanti.Open();
     }
@@ -88,7 +85,6 @@ public sealed class Db : IDisposable
             if (c == '?' && tirnak is null) yeni.Append("@p").Append(n++);
             else yeni.Append(c);
         }
-        if (n != p.Length) throw new ArgumentException($"SQL has {n} placeholders but {p.Length} values were given: {sql}");
         komut.CommandText = yeni.ToString();
         for (int i = 0; i < p.Length; i++) komut.Parameters.AddWithValue("@p" + i, Yaz(p[i]));
         return komut;

@@ -14,12 +14,7 @@ public sealed class Katalog
     public Dictionary<string, SektorAyari> Ayarlar { get; set; } = new();
     public List<MenuOgesi> Menu { get; set; } = new();
 
-    static readonly JsonSerializerOptions Secenek = new()
-    {
-        PropertyNameCaseInsensitive = true,
-        ReadCommentHandling = JsonCommentHandling.Skip,
-        AllowTrailingCommas = true,
-    };
+    static readonly JsonSerializerOptions Secenek = new() { PropertyNameCaseInsensitive = true };
 
     public static Katalog Coz(string json)
     {

@@ -21,7 +21,6 @@ public static class Tr
     static DateTime? Tarih(object? x) => x switch
     {
         DateTime t => t,
-        DateOnly d => d.ToDateTime(TimeOnly.MinValue),
         _ => DateTime.TryParseExact(Cevir.Metin(x).Trim(), Bicimler, Inv, DateTimeStyles.None, out var t) ? t : null,
     };
 
@@ -29,14 +28,13 @@ public static class Tr
     public static int GunFarki(object? a, object? b) =>
         Tarih(a) is { } x && Tarih(b) is { } y ? (int)(y.Date - x.Date).TotalDays : 0;
 
-    /// <summary>Adds n days, months or years ("day", "month", "year") → 'yyyy-MM-dd'; "" for no date.</summary>
+    /// <summary>Adds n days or years ("day", "year") → 'yyyy-MM-dd'; "" for no date.</summary>
     public static string TarihEkle(object? tarih, int n, string birim = "day") =>
         Tarih(tarih) is { } t ? SureEkle(t, n, birim).ToString("yyyy-MM-dd", Inv) : "";
 
     public static DateTime SureEkle(DateTime t, int n, string birim = "day") => birim switch
     {
         "year" => t.AddYears(n),
-        "month" => t.AddMonths(n),
         _ => t.AddDays(n),
     };
 
@@ -117,9 +115,9 @@ public static class Tr
     public static string PhpTarih(string bicim)
     {
         var t = Saat.Bugun;
-        var sb = new StringBuilder();
+        var sonuc = new StringBuilder();
         foreach (char c in bicim)
-            sb.Append(c switch { 'd' => t.ToString("dd", Inv), 'm' => t.ToString("MM", Inv), 'Y' => t.ToString("yyyy", Inv), _ => c.ToString() });
-        return sb.ToString();
+            sonuc.Append(c switch { 'd' => t.ToString("dd", Inv), 'm' => t.ToString("MM", Inv), 'Y' => t.ToString("yyyy", Inv), _ => c.ToString() });
+        return sonuc.ToString();
     }
 }

@@ -13,7 +13,7 @@ namespace CY.Veri;
 public sealed class Uygulama
 {
     static readonly Regex Ad = new("^[a-z0-9_]+$");
-    static readonly string[] Isleclar = ["=", "!=", "<", "<=", ">", ">="];
+    static readonly string[] Isleclar = ["=", "!=", "<=", ">="];
     readonly Dictionary<string, HashSet<string>> sutunlar = new();
 
     public Uygulama(string dbYolu)
@@ -112,11 +112,10 @@ public sealed class Uygulama
         AdDogrula(varlik);
         var p = new List<object?>();
         string sql = $"SELECT * FROM `{varlik}`" + Where(kosul, p) + " ORDER BY " + Sira(sira);
-        if (limit is not null || ofset > 0)
+        if (limit is not null)
         {
-            sql += " LIMIT ? OFFSET ?";
-            p.Add(limit ?? -1);
-            p.Add(ofset);
+            sql += " LIMIT ?";
+            p.Add(limit);
         }
         return Db.Satirlar(sql, p.ToArray());
     }
@@ -139,13 +138,10 @@ public sealed class Uygulama
             AdDogrula(alan);
             if (!Isleclar.Contains(islec)) throw new Hata("Geçersiz koşul: " + anahtar);
             object? deger = ham is ":kullanici" ? Kimlik.Kullanici?.Id ?? 0L : ham;
-            if (deger is null)
-                parcalar.Add($"`{alan}` IS " + (islec == "!=" ? "NOT NULL" : "NULL"));
-            else if (deger is IEnumerable liste and not string)
+            if (deger is IEnumerable liste and not string)
             {
                 var ogeler = liste.Cast<object?>().ToList();
-                if (ogeler.Count == 0) { parcalar.Add(islec == "!=" ? "1" : "0"); continue; }
-                parcalar.Add($"`{alan}` " + (islec == "!=" ? "NOT IN" : "IN") + " (" + string.Join(", ", ogeler.Select(_ => "?")) + ")");
+                parcalar.Add($"`{alan}` IN (" + string.Join(", ", ogeler.Select(_ => "?")) + ")");
                 p.AddRange(ogeler);
             }
             else
@@ -300,14 +296,14 @@ public sealed class Uygulama
     /// <summary>The keys of k that are columns of the table (not id), as SQLite stores them.</summary>
     Dictionary<string, object?> Yazilacak(string tablo, Kayit k)
     {
-        var cols = Sutunlar(tablo);
-        if (cols.Count == 0) throw new Hata("Bilinmeyen tablo: " + tablo);
+        var tabloSutunlari = Sutunlar(tablo);
+        if (tabloSutunlari.Count == 0) throw new Hata("Bilinmeyen tablo: " + tablo);
         var alanlar = Katalog.Varliklar.TryGetValue(tablo, out var v) ? v.Alanlar
             : tablo.EndsWith("_kalem") && Katalog.Varliklar.TryGetValue(tablo[..^6], out v) ? v.Kalemler : null;
         var sonuc = new Dictionary<string, object?>();
         foreach (var (a, d) in k)
         {
-            if (a == "id" || !cols.Contains(a)) continue;
+            if (a == "id" || !tabloSutunlari.Contains(a)) continue;
             // An empty text in a number column is no value.
             bool sayisal = alanlar?.TryGetValue(a, out var alan) == true && Tip(alan.Tur) != "TEXT";
             sonuc[a] = sayisal && d is string metin && metin.Trim() == "" ? null : d;

@@ -67,7 +67,7 @@ public sealed class SayiAlani : GirdiKutusu
 
     public TextBox Kutu { get; } = new() { TextAlignment = TextAlignment.Right, MinWidth = 70 };
 
-    internal SayiAlani(string? etiket, decimal? deger, int basamak, string? birim, string? ipucu, Action<decimal?>? degisti, decimal? enAz, decimal? enCok)
+    internal SayiAlani(string? etiket, decimal? deger, int basamak, string? birim, decimal? enAz, decimal? enCok)
     {
         this.basamak = Math.Max(0, basamak);
         this.enAz = enAz;
@@ -83,10 +83,8 @@ public sealed class SayiAlani : GirdiKutusu
             d.Children.Add(Kutu);
             Children.Add(d);
         }
-        if (ipucu is not null) Kutu.ToolTip = ipucu;
         Yaz(deger);
         Kutu.LostFocus += (_, _) => { if (Deger is { } v) Yaz(v); };
-        if (degisti is not null) Kutu.TextChanged += (_, _) => degisti(Deger);
     }
 
     /// <summary>True: always shows all decimals ("12,50"); false: only those needed ("12,5").</summary>
@@ -103,7 +101,6 @@ public sealed class SayiAlani : GirdiKutusu
             if (enCok is { } c && d > c) d = c;
             return Math.Round(d, basamak);
         }
-        set => Yaz(value);
     }
 
     // No group separators, so the text reads back as the same number.
@@ -144,7 +141,7 @@ public sealed class TarihAlani : GirdiKutusu
         Children.Add(Kutu);
     }
 
-    public DateTime? Deger { get => Kutu.SelectedDate?.Date; set => Kutu.SelectedDate = value?.Date; }
+    public DateTime? Deger => Kutu.SelectedDate?.Date;
 }
 
 public sealed class OnayAlani : GirdiKutusu
@@ -158,7 +155,7 @@ public sealed class OnayAlani : GirdiKutusu
         Children.Add(Kutu);
     }
 
-    public bool Deger { get => Kutu.IsChecked == true; set => Kutu.IsChecked = value; }
+    public bool Deger => Kutu.IsChecked == true;
 }
 
 /// <summary>A choice: the stored value and the text shown.</summary>
@@ -174,19 +171,17 @@ public enum AlanGenisligi { Yarim, Tam }
 
 /// <summary>
 /// A table column: title, right-aligned number column, width ("Auto", "2*", "*", pixels; default one
-/// share), minimum width, bold cells. A string converts: "Başlık" or "Başlık:sag" (right-aligned).
+/// share). A string converts: "Başlık" or "Başlık:sag" (right-aligned).
 /// </summary>
 public sealed class TabloSutunu
 {
     public string Baslik { get; }
     public bool Sayi { get; }
     public string? Genislik { get; }
-    public int EnAz { get; }
-    public bool Kalin { get; }
 
     public TabloSutunu(string baslik, bool sayi = false, string? genislik = null, int enAz = 0, bool kalin = false)
     {
-        Baslik = baslik; Sayi = sayi; Genislik = genislik; EnAz = enAz; Kalin = kalin;
+        Baslik = baslik; Sayi = sayi; Genislik = genislik;
     }
 
     public static implicit operator TabloSutunu(string s) =>

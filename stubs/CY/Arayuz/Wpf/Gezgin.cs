@@ -48,15 +48,11 @@ public static class Gezgin
         else if (hedef.StartsWith("s:", StringComparison.Ordinal)) SayfaAc(hedef[2..], new SayfaBaglami(), baslik, false);
         else if (hedef.StartsWith("r:", StringComparison.Ordinal)) SayfaAc(hedef[2..], new SayfaBaglami(), baslik, true);
         else if (hedef.StartsWith("v:", StringComparison.Ordinal)) Liste(hedef[2..]);
-        else app.Bildir("uyari", "Bilinmeyen menü hedefi: " + hedef);
     }
 
     /// <summary>The registered page (s:) or report (r:) of a target, or null.</summary>
-    internal static Func<Uygulama, SayfaBaglami, object>? SayfaBul(Uygulama app, string ad, bool rapor)
-    {
-        var (ilk, ikinci) = rapor ? (app.Davranis.Raporlar, app.Davranis.Sayfalar) : (app.Davranis.Sayfalar, app.Davranis.Raporlar);
-        return ilk.GetValueOrDefault(ad) ?? ikinci.GetValueOrDefault(ad);
-    }
+    internal static Func<Uygulama, SayfaBaglami, object>? SayfaBul(Uygulama app, string ad, bool rapor) =>
+        (rapor ? app.Davranis.Raporlar : app.Davranis.Sayfalar).GetValueOrDefault(ad);
 
     /// <summary>The menu title of a target, else the fallback.</summary>
     internal static string Baslik(Uygulama app, string hedef, string yedek) =>

@@ -9,8 +9,6 @@ namespace CY.Arayuz;
 
 internal static class Gorunum
 {
-    static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-
     /// <summary>A view: title, subtitle and action buttons above its content.</summary>
     internal static UIElement Baslikli(string baslik, string? alt, IEnumerable<UIElement> aksiyonlar, UIElement icerik)
     {
@@ -28,23 +26,17 @@ internal static class Gorunum
             : CultureInfo.GetCultureInfo("tr-TR").TextInfo.ToTitleCase(alan.Replace('_', ' '));
 
     /// <summary>A value as shown: choices and references by name, dates as dd.MM.yyyy, numbers in Turkish form.</summary>
-    internal static string Deger(Uygulama app, string? varlik, Alan? a, object? x)
+    internal static string Deger(Uygulama app, string varlik, Alan? a, object? x)
     {
         if (x is null or "") return "";
-        if (a is null) return x is decimal d ? Tema.Sayi(d) : Cevir.Metin(x);
-        var m = Cevir.Metin(x);
-        switch (a.Tur)
+        if (a is null) return x is decimal d ? Tr.SayiKisa(d, 4) : Cevir.Metin(x);
+        return a.Tur switch
         {
-            case "secim": return varlik is not null ? app.Goster(varlik, a.Ad, x) : a.Secenekler?.GetValueOrDefault(m) ?? m;
-            case "ref": return a.Iliski is null || Cevir.Bos(x) ? "" : app.GorunumAdi(a.Iliski, Cevir.Tam(x)) is { Length: > 0 } g ? g : "#" + Cevir.Tam(x);
-            case "onay": return Cevir.Bool(x) ? "Evet" : "Hayır";
-            case "ondalik": return Tema.Sayi(Cevir.Ondalik(x));
-            case "tarih":
-            case "zaman":
-                return DateTime.TryParseExact(m, ["yyyy-MM-dd", "yyyy-MM-dd HH:mm:ss"], Inv, DateTimeStyles.None, out var t)
-                    ? t.ToString(m.Length > 10 ? "dd.MM.yyyy HH:mm" : "dd.MM.yyyy", Inv) : m;
-            default: return m;
-        }
+            "secim" or "ref" or "onay" => app.Goster(varlik, a.Ad, x),
+            "ondalik" => Tr.SayiKisa(x, 4),
+            "tarih" or "zaman" => Tr.TarihSaatBicim(x),
+            _ => Cevir.Metin(x),
+        };
     }
 
     static UIElement Icerik(object? r) => r as UIElement ?? Ui.Yazi(Cevir.Metin(r));
@@ -77,27 +69,21 @@ internal static class Gorunum
     /// </summary>
     internal static UIElement Liste(Uygulama app, string varlik, Dictionary<string, object?> suzgec)
     {
-        const int Sinir = 500;
         var v = app.Varlik(varlik);
         var kosul = new Kosul();
         if (app.Davranis.ListeKosullari.TryGetValue(varlik, out var lk) && lk(app) is { } ek)
             foreach (var (a, d) in ek) kosul[a] = d;
         foreach (var (a, d) in suzgec) kosul[a] = d;
-        var kayitlar = app.Listele(varlik, kosul, "id DESC", Sinir);
+        var kayitlar = app.Listele(varlik, kosul, "id DESC", 500);
         foreach (var k in kayitlar) app.SanalEkle(varlik, k);
 
-        var sutunlar = v.Sutunlar.Count > 0 ? v.Sutunlar : v.Alanlar.Keys.Take(6).ToList();
+        var sutunlar = v.Sutunlar;
         var basliklar = sutunlar.Select(s => new TabloSutunu(Etiket(v, s),
             v.Alanlar.TryGetValue(s, out var a) ? a.Tur is "tam" or "ondalik" : kayitlar.Any(k => k[s] is decimal or long or int))).ToList();
         var satirlar = kayitlar.Select(k => sutunlar.Select(s => (object?)Deger(app, varlik, v.Alanlar.GetValueOrDefault(s), k[s])).ToArray()).ToList();
         var renk = app.Davranis.SatirRenkleri.GetValueOrDefault(varlik);
-        var govde = Ui.Dikey(10);
-        if (suzgec.Count > 0)
-            govde.Children.Add(Ui.Yatay(8, Ui.Ipucu("Süzgeç: " + string.Join(", ", suzgec.Select(x => Etiket(v, x.Key) + " = " +
-                Deger(app, varlik, v.Alanlar.GetValueOrDefault(x.Key), x.Value)))), Ui.Baglanti("Tümünü göster", () => Gezgin.Liste(varlik))));
-        govde.Children.Add(Ui.TabloYap(basliklar, satirlar, null, i => Gezgin.Ac(varlik, kayitlar[i].Id), "Kayıt yok.", true, null, true,
-            renk is null ? null : i => renk(kayitlar[i], app)));
-        if (kayitlar.Count == Sinir) govde.Children.Add(Ui.Ipucu($"Son {Sinir} kayıt gösteriliyor."));
+        var govde = Ui.TabloYap(basliklar, satirlar, null, i => Gezgin.Ac(varlik, kayitlar[i].Id), "Kayıt yok.", true, true,
+            renk is null ? null : i => renk(kayitlar[i], app));
 
         var aksiyonlar = new List<UIElement>();
         if (app.Kimlik.Izin(varlik, "yaz"))
@@ -121,7 +107,7 @@ internal static class Gorunum
         var govde = Ui.Dikey(16, Ui.Kart(Ui.TanimListesi(alanlar, 2)));
         if (v.Kalemler is { } ka)
         {
-            var satirlar = app.Kalemler(varlik, id).Select(r => ka.Values.Select(a => (object?)Deger(app, null, a, r[a.Ad])).ToArray()).ToList();
+            var satirlar = app.Kalemler(varlik, id).Select(r => ka.Values.Select(a => (object?)Deger(app, varlik, a, r[a.Ad])).ToArray()).ToList();
             govde.Children.Add(Ui.Kart(Ui.GenisTablo(Ui.Tablo(ka.Values.Select(a => new TabloSutunu(Etiket(v, a.Ad), a.Tur is "tam" or "ondalik")).ToList(),
                 satirlar, bosYazi: "Kalem yok."), ka.Count * 110), "Kalemler"));
         }
@@ -151,7 +137,7 @@ internal static class Gorunum
                 if (MessageBox.Show("Bu kayıt silinsin mi?", v.Baslik, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes) return;
                 if (!KayitIslemleri.Dene(app, () => app.Sil(varlik, id))) return;
                 app.Bildir("basari", "Kayıt silindi.");
-                Gezgin.Pencere?.Geri();
+                Gezgin.Liste(varlik);
             }));
         var ad = app.GorunumAdi(varlik, id);
         return Baslikli(v.Baslik + ": " + (ad.Length > 0 ? ad : "#" + id), null, aksiyonlar, govde);

@@ -19,7 +19,6 @@ public static class Masaustu
         var uyg = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
         Tema.Kur(uyg, sektor.Marka.Renk);
         if (args.Length > 0 && args[0] == "--ekran") return Ekran(sektor, args.Length > 1 ? args[1] : "ekran");
-        if (args.Length > 0) { Console.Error.WriteLine("Bilinmeyen argüman: " + string.Join(" ", args)); return 2; }
 
         var m = sektor.Marka;
         var klasor = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), m.AsciiAd)).FullName;
@@ -154,32 +153,37 @@ public static class Masaustu
     static int Ekran(ArayuzSektoru sektor, string klasor)
     {
         Directory.CreateDirectory(klasor);
-        var app = Baslat.Hazirla(sektor, Path.Combine(Path.GetTempPath(), sektor.Marka.AsciiAd + "-ekran-" + Guid.NewGuid().ToString("N") + ".db"));
-        foreach (var d in app.Davranis.Demolar) d(app);
-        Gezgin.App = app;
-        var hata = 0;
-        foreach (var s in sektor.EkranSenaryolari(app))
+        var yol = Path.Combine(Path.GetTempPath(), sektor.Marka.AsciiAd + "-ekran-" + Guid.NewGuid().ToString("N") + ".db");
+        var app = Baslat.Hazirla(sektor, yol);
+        try
         {
-            var ad = s.Hedef.Length > 2 ? s.Hedef[2..] : s.Hedef;
-            if (Gezgin.SayfaBul(app, ad, s.Hedef.StartsWith("r:", StringComparison.Ordinal)) is not { } f)
+            foreach (var d in app.Davranis.Demolar) d(app);
+            Gezgin.App = app;
+            var hata = 0;
+            foreach (var s in sektor.EkranSenaryolari(app))
             {
-                Console.Error.WriteLine($"{s.Ad}: sayfa yok ({s.Hedef})");
-                hata++;
-                continue;
+                var ad = s.Hedef.Length > 2 ? s.Hedef[2..] : s.Hedef;
+                if (Gezgin.SayfaBul(app, ad, s.Hedef.StartsWith("r:", StringComparison.Ordinal)) is not { } f)
+                {
+                    Console.Error.WriteLine($"{s.Ad}: sayfa yok ({s.Hedef})");
+                    hata++;
+                    continue;
+                }
+                var b = new SayfaBaglami(new Dictionary<string, string>(s.Parametreler));
+                var kok = new Border { Width = 1400, Background = Tema.Zemin, Padding = new Thickness(24), Child = Gorunum.Sayfa(app, Gezgin.Baslik(app, s.Hedef, ad), f, b) };
+                kok.Measure(new Size(1400, double.PositiveInfinity));
+                kok.Arrange(new Rect(kok.DesiredSize));
+                kok.UpdateLayout();
+                var resim = new RenderTargetBitmap((int)Math.Ceiling(kok.ActualWidth), (int)Math.Ceiling(kok.ActualHeight), 96, 96, PixelFormats.Pbgra32);
+                resim.Render(kok);
+                var png = new PngBitmapEncoder();
+                png.Frames.Add(BitmapFrame.Create(resim));
+                using (var dosya = File.Create(Path.Combine(klasor, s.Ad + ".png"))) png.Save(dosya);
+                Console.WriteLine(s.Ad + ".png");
             }
-            var b = new SayfaBaglami(new Dictionary<string, string>(s.Parametreler));
-            var kok = new Border { Width = 1400, Background = Tema.Zemin, Padding = new Thickness(24), Child = Gorunum.Sayfa(app, Gezgin.Baslik(app, s.Hedef, ad), f, b) };
-            kok.Measure(new Size(1400, double.PositiveInfinity));
-            kok.Arrange(new Rect(kok.DesiredSize));
-            kok.UpdateLayout();
-            var resim = new RenderTargetBitmap((int)Math.Ceiling(kok.ActualWidth), (int)Math.Ceiling(kok.ActualHeight), 96, 96, PixelFormats.Pbgra32);
-            resim.Render(kok);
-            var png = new PngBitmapEncoder();
-            png.Frames.Add(BitmapFrame.Create(resim));
-            using (var dosya = File.Create(Path.Combine(klasor, s.Ad + ".png"))) png.Save(dosya);
-            Console.WriteLine(s.Ad + ".png");
+            return hata;
         }
-        return hata;
+        finally { Baslat.Kapat(app, yol); }
     }
 }
 
@@ -194,11 +198,8 @@ internal sealed class AnaPencere : Window
     readonly Border icerik = new() { Padding = new Thickness(24), MaxWidth = 1600 };
     readonly ScrollViewer kaydirici = new() { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled };
     readonly StackPanel bildirimler = new() { Margin = new Thickness(24, 12, 24, 0) };
-    readonly List<Func<UIElement>> gecmis = new();
     readonly List<Func<UIElement>?> istekler = new();
-    readonly Button geri;
-
-    Func<UIElement>? Mevcut => gecmis.Count > 0 ? gecmis[^1] : null;
+    Func<UIElement>? mevcut;
 
     public AnaPencere(ArayuzSektoru sektor, Uygulama app)
     {
@@ -210,9 +211,9 @@ internal sealed class AnaPencere : Window
         Background = Tema.Zemin;
 
         var menu = Ui.Dikey(2, Ui.Yazi(sektor.Marka.Ad, false, 20, true));
-        foreach (var (baslik, hedef) in MenuOgeleri())
+        foreach (var m in app.Katalog.Menu.Where(o => !o.Hedef.StartsWith("v:", StringComparison.Ordinal) || app.Kimlik.Izin(o.Hedef[2..], "oku")))
         {
-            var b = Ui.Buton(baslik, "hayalet", "", () => Gezgin.Git(hedef, baslik));
+            var b = Ui.Buton(m.Baslik, "hayalet", "", () => Gezgin.Git(m.Hedef, m.Baslik));
             b.HorizontalAlignment = HorizontalAlignment.Stretch;
             b.HorizontalContentAlignment = HorizontalAlignment.Left;
             menu.Children.Add(b);
@@ -222,14 +223,10 @@ internal sealed class AnaPencere : Window
             Width = 230, Background = Brushes.White, Padding = new Thickness(12, 16, 12, 16),
             Child = new ScrollViewer { Content = menu, VerticalScrollBarVisibility = ScrollBarVisibility.Auto },
         };
-        geri = Ui.Buton("← Geri", "hayalet", "geri", Geri);
-        var ust = Ui.Yatay(16, geri, Ui.Yazi(app.Kimlik.Kullanici is { } k ? k.Metin("ad") + " · " + app.Kimlik.Rol : "", true, 13));
-        ust.Margin = new Thickness(24, 12, 24, 0);
         DockPanel.SetDock(sol, Dock.Left);
-        DockPanel.SetDock(ust, Dock.Top);
         DockPanel.SetDock(bildirimler, Dock.Top);
         kaydirici.Content = icerik;
-        Content = new DockPanel { Children = { sol, ust, bildirimler, kaydirici } };
+        Content = new DockPanel { Children = { sol, bildirimler, kaydirici } };
 
         Action<string, string> bildir = Bildir;
         Action<string, long> duyuru = (_, _) => Yenile(null);
@@ -238,32 +235,12 @@ internal sealed class AnaPencere : Window
         Closed += (_, _) => { app.Bildirim -= bildir; KayitIslemleri.Duyuruldu -= duyuru; };
     }
 
-    /// <summary>The catalogue's menu, then registered pages and reports it does not name, then the settings.</summary>
-    List<(string Baslik, string Hedef)> MenuOgeleri()
-    {
-        var liste = app.Katalog.Menu.Where(m => !m.Hedef.StartsWith("v:", StringComparison.Ordinal) || app.Kimlik.Izin(m.Hedef[2..], "oku"))
-            .Select(m => (m.Baslik, m.Hedef)).ToList();
-        if (!liste.Any(m => m.Hedef == "pano")) liste.Insert(0, ("Pano", "pano"));
-        foreach (var ad in app.Davranis.Sayfalar.Keys.Where(a => !liste.Any(m => m.Hedef == "s:" + a))) liste.Add((ad, "s:" + ad));
-        foreach (var ad in app.Davranis.Raporlar.Keys.Where(a => !liste.Any(m => m.Hedef == "r:" + a))) liste.Add((ad, "r:" + ad));
-        if (!liste.Any(m => m.Hedef == "ayarlar")) liste.Add(("Firma ayarları", "ayarlar"));
-        return liste;
-    }
-
-    /// <summary>Shows a new view (the previous ones stay for "Geri").</summary>
+    /// <summary>Shows a new view.</summary>
     public void Goster(Func<UIElement> ciz)
     {
-        gecmis.Add(ciz);
-        if (gecmis.Count > 30) gecmis.RemoveAt(0);
+        mevcut = ciz;
         Ciz();
         kaydirici.ScrollToTop();
-    }
-
-    public void Geri()
-    {
-        if (gecmis.Count < 2) return;
-        gecmis.RemoveAt(gecmis.Count - 1);
-        Ciz();
     }
 
     /// <summary>Redraws the current view once the running handler is done (only if it is `yalniz`, when given).</summary>
@@ -273,7 +250,7 @@ internal sealed class AnaPencere : Window
         if (istekler.Count > 1) return;
         Dispatcher.InvokeAsync(() =>
         {
-            var ciz = istekler.Any(i => i is null || i == Mevcut);
+            var ciz = istekler.Any(i => i is null || i == mevcut);
             istekler.Clear();
             if (ciz) Ciz();
         });
@@ -283,8 +260,7 @@ internal sealed class AnaPencere : Window
     {
         var firma = app.Ayar("firma_adi");
         Title = $"{sektor.Marka.Ad} {sektor.Marka.Surum}" + (firma.Length > 0 ? " — " + firma : "");
-        geri.Visibility = gecmis.Count > 1 ? Visibility.Visible : Visibility.Hidden;
-        try { icerik.Child = Mevcut?.Invoke(); }
+        try { icerik.Child = mevcut?.Invoke(); }
         catch (Hata e) { icerik.Child = Ui.Uyari(e.Message, "hata"); }
     }
 

@@ -1,7 +1,6 @@
 // Stand-in for the maker's framework (CY.Arayuz), which is not in the repository and cannot be had:
 // the WPF helpers that pages, reports, panels and cards are built with. Plain WPF; icon names are
 // accepted and ignored.
-using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -48,10 +47,6 @@ internal static class Tema
         var c = Renk(ad);
         return Fircalar[anahtar] = Yap(Color.FromArgb(0x24, c.R, c.G, c.B));
     }
-
-    /// <summary>A decimal in Turkish form with at most `basamak` decimals ("1.234,5").</summary>
-    public static string Sayi(decimal d, int basamak = 4) =>
-        d.ToString("#,0." + new string('#', Math.Max(1, basamak)), CultureInfo.GetCultureInfo("tr-TR"));
 }
 
 public static class Ui
@@ -157,19 +152,19 @@ public static class Ui
     /// <summary>
     /// A table. Cells are text or elements (null: empty); toplam is a bold totals row; tiklandi gets
     /// the clicked row's index; bosYazi shows when there are no rows. baslikGoster shows the header,
-    /// yukseklik caps the height (scrolls), satirCizgisi draws a line under each row.
+    /// satirCizgisi draws a line under each row.
     /// </summary>
     public static UIElement Tablo(IReadOnlyList<TabloSutunu> sutunlar, IEnumerable<object?[]> satirlar, object?[]? toplam = null,
         Action<int>? tiklandi = null, string? bosYazi = null, bool baslikGoster = true, double? yukseklik = null, bool satirCizgisi = false) =>
-        TabloYap(sutunlar, satirlar.ToList(), toplam, tiklandi, bosYazi, baslikGoster, yukseklik, satirCizgisi, null);
+        TabloYap(sutunlar, satirlar.ToList(), toplam, tiklandi, bosYazi, baslikGoster, satirCizgisi, null);
 
     /// <summary>The table with an optional row colour (a colour name per row index, or null).</summary>
     internal static UIElement TabloYap(IReadOnlyList<TabloSutunu> sutunlar, List<object?[]> satirlar, object?[]? toplam,
-        Action<int>? tiklandi, string? bosYazi, bool baslikGoster, double? yukseklik, bool satirCizgisi, Func<int, string?>? satirRengi)
+        Action<int>? tiklandi, string? bosYazi, bool baslikGoster, bool satirCizgisi, Func<int, string?>? satirRengi)
     {
         var g = new Grid();
         foreach (var s in sutunlar)
-            g.ColumnDefinitions.Add(new ColumnDefinition { Width = s.GridGenislik(), MinWidth = s.EnAz });
+            g.ColumnDefinitions.Add(new ColumnDefinition { Width = s.GridGenislik() });
         var n = Math.Max(1, sutunlar.Count);
 
         void Satir(object?[] hucreler, FontWeight agirlik, Brush? zemin, Action? tik, bool cizgi)
@@ -190,7 +185,7 @@ public static class Ui
                     UIElement u => u,
                     var x => new TextBlock
                     {
-                        Text = Cevir.Metin(x), FontWeight = c < sutunlar.Count && sutunlar[c].Kalin ? FontWeights.SemiBold : agirlik, Foreground = Tema.Metin, TextWrapping = TextWrapping.Wrap,
+                        Text = Cevir.Metin(x), FontWeight = agirlik, Foreground = Tema.Metin, TextWrapping = TextWrapping.Wrap,
                         TextAlignment = sag ? TextAlignment.Right : TextAlignment.Left,
                     },
                 };
@@ -231,7 +226,7 @@ public static class Ui
             g.Children.Add(bos);
         }
         if (toplam is not null) Satir(toplam, FontWeights.SemiBold, Tema.Zemin, null, false);
-        return yukseklik is { } h ? new ScrollViewer { Content = g, MaxHeight = h, VerticalScrollBarVisibility = ScrollBarVisibility.Auto } : g;
+        return g;
     }
 
     /// <summary>A table at least `genislik` wide, scrolling sideways when the space is narrower.</summary>
@@ -271,10 +266,10 @@ public static class Ui
     public static SecimAlani AramaliSecim(string? etiket, IEnumerable<SecimOgesi> ogeler, string? secili = null, string? ipucu = null) =>
         new(etiket, ogeler, secili, null, true, ipucu);
 
-    /// <summary>A number box: basamak decimals, an optional unit, bounds enAz/enCok; zorunlu marks the label.</summary>
+    /// <summary>A number box: basamak decimals, an optional unit, bounds enAz/enCok.</summary>
     public static SayiAlani Sayi(string? etiket, decimal? deger, int basamak = 2, string? birim = null, bool zorunlu = false,
         string? ipucu = null, Action<decimal?>? degisti = null, decimal? enAz = null, decimal? enCok = null) =>
-        new(zorunlu && etiket is not null ? etiket + " *" : etiket, deger, basamak, birim, ipucu, degisti, enAz, enCok);
+        new(etiket, deger, basamak, birim, enAz, enCok);
 
     public static MetinAlani Metin(string? etiket, string? deger = null, string? ipucu = null) => new(etiket, deger, ipucu);
 
