@@ -399,7 +399,7 @@ public static class HdDemo
             ["musteri_id"] = musteriler[2], ["uyruk"] = "tc",
             ["kimlik_belge_turu"] = "nufus_cuzdani",
             ["baba_adi"] = "Mehmet", ["anne_adi"] = "Zehra",
-            ["supheli_mi"] = 1, ["supheli_tespit_tarihi"] = Gun(-11),
+            ["supheli_mi"] = 1, ["supheli_tespit_tarihi"] = Gun(-10),
             ["supheli_gerekce"] = "Müşteri kısa aralıklarla farklı kuyumculara benzer hurda sattığını söyledi; " +
                 "hurdanın kaynağını açıklayamadı, fatura / menşe belgesi yok.",
             ["kontrol_eden"] = uyum,
