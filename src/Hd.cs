@@ -15,10 +15,8 @@ public static partial class Hd
 
     // ---------- small shared helpers ----------
 
-    /// <summary>Text or number → decimal (invariant; a lone comma counts as the decimal point); empty or invalid → 0.</summary>
-    public static decimal Sayi(object? x) => x is string s
-        ? decimal.TryParse(s.Contains('.') ? s.Trim() : s.Trim().Replace(',', '.'), NumberStyles.Float, Inv, out var d) ? d : 0
-        : Cevir.Ondalik(x);
+    /// <summary>Text or number → decimal, read as Cevir.Ondalik reads it (a comma is the Turkish decimal comma); empty or invalid → 0.</summary>
+    public static decimal Sayi(object? x) => Cevir.Ondalik(x);
     public static string Metin(object? x) => Cevir.Metin(x);
     public static decimal Yuvarla(decimal x, int basamak) => Math.Round(x, basamak, MidpointRounding.AwayFromZero);
     public static string Gram(decimal gram, int basamak = 3) => Tr.SayiBicim(gram, basamak) + " g";
