@@ -6,7 +6,7 @@ using CY.Veri;
 
 namespace HasDefter;
 
-// Hd, part 1: shared helpers, the catalogue, purities, rates, products and stock, cash boxes and
+// Hd: shared helpers, the catalogue, purities, rates, products and stock, cash boxes and
 // customer accounts.
 public static partial class Hd
 {
@@ -34,10 +34,10 @@ public static partial class Hd
     /// <summary>A wa.me link for a Turkish mobile number (05xx…, 5xx…, +905xx…), else null.</summary>
     public static string? Wa(string telefon, string mesaj)
     {
-        var r = new string((telefon ?? "").Where(char.IsDigit).ToArray());
-        if (r.Length == 12 && r.StartsWith("90")) r = r[2..];
-        else if (r.Length == 11 && r.StartsWith('0')) r = r[1..];
-        return r.Length == 10 && r[0] == '5' ? "https://wa.me/90" + r + "?text=" + Uri.EscapeDataString(mesaj) : null;
+        var rakamlar = new string((telefon ?? "").Where(char.IsDigit).ToArray());
+        if (rakamlar.Length == 12 && rakamlar.StartsWith("90")) rakamlar = rakamlar[2..];
+        else if (rakamlar.Length == 11 && rakamlar.StartsWith('0')) rakamlar = rakamlar[1..];
+        return rakamlar.Length == 10 && rakamlar[0] == '5' ? "https://wa.me/90" + rakamlar + "?text=" + Uri.EscapeDataString(mesaj) : null;
     }
 
     public static bool Yetkili(Uygulama app) => app.Kimlik.Rol == "yonetici";
@@ -81,7 +81,7 @@ public static partial class Hd
                 k[ad] = d?.GetValueKind() switch
                 {
                     JsonValueKind.String => d.GetValue<string>(),
-                    JsonValueKind.Number => d.GetValue<decimal>() is var m && m == decimal.Truncate(m) ? (long)m : m,
+                    JsonValueKind.Number => d.GetValue<decimal>(),
                     _ => null,
                 };
             yield return k;
@@ -306,10 +306,10 @@ public static partial class Hd
     /// <summary>Balance per kind (debit − credit); positive: the customer owes us.</summary>
     public static Dictionary<string, decimal> CariBakiye(Uygulama app, long musteriId)
     {
-        var b = CariCinsleri.ToDictionary(c => c, _ => 0m);
+        var bakiye = CariCinsleri.ToDictionary(c => c, _ => 0m);
         foreach (var r in app.Db.Satirlar("SELECT `cins`, COALESCE(SUM(`borc`), 0) - COALESCE(SUM(`alacak`), 0) AS `b` FROM `cari_hareket` WHERE `musteri_id` = ? GROUP BY `cins`", musteriId))
-            b[r.Metin("cins")] = Yuvarla(r.Ondalik("b"), 4);
-        return b;
+            bakiye[r.Metin("cins")] = Yuvarla(r.Ondalik("b"), 4);
+        return bakiye;
     }
 
     /// <summary>The TL value of a balance: USD, EUR and HAS at the current buy rates.</summary>

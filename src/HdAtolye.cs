@@ -2,7 +2,7 @@ using CY.Veri;
 
 namespace HasDefter;
 
-// Hd, part 3: workshop orders, the custody book and the end-of-day count.
+// Hd: workshop orders, the custody book and the end-of-day count.
 public static partial class Hd
 {
     static decimal AyarMilyem(Uygulama app, object? ayarId) =>
@@ -160,7 +160,7 @@ public static partial class Hd
         foreach (var kasa in app.Listele("kasa", null, "id ASC"))
         {
             string cins = kasa.MetinVeyaNull("cins") ?? "TL";
-            decimal deger = cins switch
+            decimal birimDeger = cins switch
             {
                 "USD" or "EUR" => KurFiyat(app, cins, "alis"),
                 "HAS" => hasAlis,
@@ -171,18 +171,18 @@ public static partial class Hd
             {
                 KalemTipi = "kasa", KasaId = kasa.Id, AyarId = cins == "hurda" ? kasa.Tam("ayar_id") : null,
                 Aciklama = kasa.MetinVeyaNull("ad") ?? cins, SistemMiktar = KasaBakiye(app, kasa, tarih + " 23:59:59"),
-                Birim = KasaBirim(cins), BirimDeger = deger,
+                Birim = KasaBirim(cins), BirimDeger = birimDeger,
             });
         }
-        string satilir = string.Join(", ", Satilabilir.Select(_ => "?"));
+        string yerTutucular = string.Join(", ", Satilabilir.Select(_ => "?"));
         foreach (var ayar in app.Listele("ayar_tanim", new Kosul { ["maden"] = "altin" }, "vitrin_sira ASC, milyem DESC"))
         {
-            var p = new List<object?> { ayar.Id };
-            p.AddRange(Satilabilir);
+            var parametreler = new List<object?> { ayar.Id };
+            parametreler.AddRange(Satilabilir);
             liste.Add(new SistemKalemi
             {
                 KalemTipi = "vitrin_ayar", AyarId = ayar.Id, Aciklama = "Vitrin " + ayar.Metin("ad"), Birim = "g",
-                SistemMiktar = app.Db.DegerOndalik($"SELECT COALESCE(SUM(`brut_gram`), 0) FROM `urun` WHERE `ayar_id` = ? AND `durum` IN ({satilir})", p.ToArray()),
+                SistemMiktar = app.Db.DegerOndalik($"SELECT COALESCE(SUM(`brut_gram`), 0) FROM `urun` WHERE `ayar_id` = ? AND `durum` IN ({yerTutucular})", parametreler.ToArray()),
                 BirimDeger = hasAlis * ayar.Ondalik("milyem") / 1000,
             });
         }
@@ -239,8 +239,8 @@ public static partial class Hd
             l["fark"] = fark;
             l["fark_tl"] = Yuvarla(fark * l.Ondalik("birim_deger"), 2);
             toplam += l.Ondalik("fark_tl");
-            long? kasa = Cevir.Bos(l["kasa_id"]) ? null : l.Tam("kasa_id");
-            if (Math.Abs(fark) > GunSonuTolerans(app, l.Metin("kalem_tipi"), kasa) + 0.000000001m) asim = true;
+            long? kasaId = Cevir.Bos(l["kasa_id"]) ? null : l.Tam("kasa_id");
+            if (Math.Abs(fark) > GunSonuTolerans(app, l.Metin("kalem_tipi"), kasaId) + 0.000000001m) asim = true;
         }
         g["toplam_fark_tl"] = toplam;
         g["tolerans_asimi"] = asim ? 1 : 0;

@@ -3,7 +3,7 @@ using ZXing.OneD;
 
 namespace HasDefter;
 
-// Hd, part 4: the barcode image on labels.
+// Hd: the barcode image on labels.
 public static partial class Hd
 {
     /// <summary>The Code 128 barcode of the text as an SVG image (one unit per module, quiet zone of 10 on each side).</summary>

@@ -2,7 +2,7 @@ using CY.Veri;
 
 namespace HasDefter;
 
-// Hd, part 2: the counter transaction (sale, scrap purchase, trade-in, payments, cancel) and MASAK.
+// Hd: the counter transaction (sale, scrap purchase, trade-in, payments, cancel) and MASAK.
 public static partial class Hd
 {
     /// <summary>A transaction computed without writing: the header with every computed field, and its lines.</summary>
@@ -15,7 +15,7 @@ public static partial class Hd
     /// <summary>One payment: the header field, the amount in its unit, the rate and the TL value.</summary>
     public sealed record Odeme(string Alan, decimal Miktar, decimal Kur, decimal Tl);
 
-    // Payment field → cash box kind, payment type on the cash movement, header field of its rate (null: TL).
+    // Payment field → cash box kind, payment type on the cash movement, header field of its rate (null: TL; "has": the HAS buy or sell rate, by the payment's direction).
     static readonly (string Alan, string Kasa, string Tur, string? Kur)[] OdemeAlanlari =
     [
         ("odeme_nakit", "TL", "nakit", null), ("odeme_kart", "pos", "kredi_karti", null),
@@ -53,14 +53,14 @@ public static partial class Hd
                 if (!parcalar.Add(u.Id) || !(Satilabilir.Contains(u.Metin("durum")) || buIslemde))
                     throw new Hata($"{app.GorunumAdi("urun", u.Id)} satılamaz (durum: {app.Goster("urun", "durum", u["durum"])}).");
                 long mil = u.Tam("milyem");
-                long sMil = u.Tam("satis_milyem") > 0 ? u.Tam("satis_milyem") : mil;
-                long mMil = u.Tam("maliyet_milyem") > 0 ? u.Tam("maliyet_milyem") : mil;
+                long satisMil = u.Tam("satis_milyem") > 0 ? u.Tam("satis_milyem") : mil;
+                long maliyetMil = u.Tam("maliyet_milyem") > 0 ? u.Tam("maliyet_milyem") : mil;
                 decimal netG = u.Ondalik("brut_gram") - u.Ondalik("tas_gram"), iscilik = u.Ondalik("iscilik_tl");
-                s = IslemSatiri("satis", u.Tam("ayar_id"), 1, u.Ondalik("brut_gram"), u.Ondalik("tas_gram"), mil, sMil,
-                    Yuvarla(netG * sMil / 1000 * hasSatis, 2) + iscilik);
+                s = IslemSatiri("satis", u.Tam("ayar_id"), 1, u.Ondalik("brut_gram"), u.Ondalik("tas_gram"), mil, satisMil,
+                    Yuvarla(netG * satisMil / 1000 * hasSatis, 2) + iscilik);
                 s["urun_id"] = u.Id;
                 s["iscilik_tl"] = iscilik;
-                kar += BolVeyaSifir(s.Ondalik("tutar"), hasSatis) - netG * mMil / 1000;
+                kar += BolVeyaSifir(s.Ondalik("tutar"), hasSatis) - netG * maliyetMil / 1000;
             }
             else if (!Cevir.Bos(g["urun_tanim_id"]))
             {
@@ -91,12 +91,12 @@ public static partial class Hd
                 if (brut - tas <= 0) throw new Hata("Hurda satırında net gram (brüt − taş) sıfırdan büyük olmalı.");
                 long mil = a.Tam("milyem");
                 long varsayilan = a.Tam("hurda_alis_milyem") > 0 ? a.Tam("hurda_alis_milyem") : mil;
-                long uyg = g.Tam("uygulanan_milyem") > 0 ? g.Tam("uygulanan_milyem") : varsayilan;
-                long tol = Cevir.Tam(app.SektorAyar("tezgah_milyem_tolerans", 5));
-                if (Math.Abs(uyg - varsayilan) > tol && !Yetkili(app))
-                    throw new Hata($"{a.Metin("ad")} alış milyemi varsayılandan ({varsayilan}) en çok ±{tol} farklı olabilir; fazlası yönetici onayı ister.");
-                s = IslemSatiri("alis", a.Id, g.Tam("adet") > 0 ? g.Tam("adet") : 1, brut, tas, mil, uyg,
-                    Yuvarla((brut - tas) * uyg / 1000 * hasAlis, 2));
+                long uygulanan = g.Tam("uygulanan_milyem") > 0 ? g.Tam("uygulanan_milyem") : varsayilan;
+                long tolerans = Cevir.Tam(app.SektorAyar("tezgah_milyem_tolerans", 5));
+                if (Math.Abs(uygulanan - varsayilan) > tolerans && !Yetkili(app))
+                    throw new Hata($"{a.Metin("ad")} alış milyemi varsayılandan ({varsayilan}) en çok ±{tolerans} farklı olabilir; fazlası yönetici onayı ister.");
+                s = IslemSatiri("alis", a.Id, g.Tam("adet") > 0 ? g.Tam("adet") : 1, brut, tas, mil, uygulanan,
+                    Yuvarla((brut - tas) * uygulanan / 1000 * hasAlis, 2));
                 kar += s.Ondalik("has_gram") - BolVeyaSifir(s.Ondalik("tutar"), hasAlis);
             }
             else throw new Hata("Her satırda bir ürün, sarrafiye ya da hurda ayarı olmalı.");
@@ -109,7 +109,7 @@ public static partial class Hd
         decimal net = Yuvarla(satis - alis - iskonto, 2);
         // Currencies and gold paid by the customer are bought by the shop (buy rate); paid out by the shop, sold (sell rate).
         string kurYonu = net >= 0 ? "alis" : "satis";
-        var o = new Kayit(ust)
+        var ozet = new Kayit(ust)
         {
             ["has_satis_kuru"] = hasSatis, ["has_alis_kuru"] = hasAlis,
             ["usd_kuru"] = KurFiyat(app, "USD", kurYonu), ["eur_kuru"] = KurFiyat(app, "EUR", kurYonu),
@@ -118,22 +118,22 @@ public static partial class Hd
             ["toplam_satis_tl"] = satis, ["toplam_alis_tl"] = alis, ["net_tutar_tl"] = net,
             ["cikan_has"] = cikan, ["giren_has"] = giren, ["net_has"] = cikan - giren,
         };
-        decimal odenen = Odemeler(o, net).Sum(x => x.Tl);
-        decimal kulce = Yuvarla(cikan * hasAlis, 2), oran = Cevir.Ondalik(app.SektorAyar("kdv_orani", 20));
+        decimal odenen = Odemeler(ozet, net).Sum(x => x.Tl);
+        decimal kulce = Yuvarla(cikan * hasAlis, 2), kdvOrani = Cevir.Ondalik(app.SektorAyar("kdv_orani", 20));
         decimal matrah = Yuvarla(Math.Max(0, satis - iskonto - kulce), 2), brutTutar = satis + alis;
-        o["odenen_tl"] = odenen;
-        o["kalan_tl"] = Yuvarla(net >= 0 ? net - odenen : net + odenen, 2);   // positive: the customer owes
-        o["has_kar"] = Yuvarla(kar, 3);
-        o["kar_tl"] = Yuvarla(Yuvarla(kar, 3) * hasAlis, 2);
-        o["kulce_bedeli_tl"] = kulce;
-        o["ozel_matrah_tl"] = matrah;
-        o["kdv_tl"] = Yuvarla(matrah * oran / (100 + oran), 2);
-        o["brut_tutar_tl"] = brutTutar;
-        decimal bag = brutTutar + Baglantili(app, o);
+        ozet["odenen_tl"] = odenen;
+        ozet["kalan_tl"] = Yuvarla(net >= 0 ? net - odenen : net + odenen, 2);   // positive: the customer owes
+        ozet["has_kar"] = Yuvarla(kar, 3);
+        ozet["kar_tl"] = Yuvarla(Yuvarla(kar, 3) * hasAlis, 2);
+        ozet["kulce_bedeli_tl"] = kulce;
+        ozet["ozel_matrah_tl"] = matrah;
+        ozet["kdv_tl"] = Yuvarla(matrah * kdvOrani / (100 + kdvOrani), 2);
+        ozet["brut_tutar_tl"] = brutTutar;
+        decimal baglantili = brutTutar + Baglantili(app, ozet);
         decimal esik = Cevir.Ondalik(app.SektorAyar("masak_esik", 185000));
-        o["baglantili_toplam"] = bag;
-        o["masak_gerekli"] = esik > 0 && (brutTutar >= esik || bag >= esik) ? 1 : 0;
-        return new IslemHesabi { Ozet = o, Kalemler = satirlar };
+        ozet["baglantili_toplam"] = baglantili;
+        ozet["masak_gerekli"] = esik > 0 && (brutTutar >= esik || baglantili >= esik) ? 1 : 0;
+        return new IslemHesabi { Ozet = ozet, Kalemler = satirlar };
     }
 
     /// <summary>Gross of the same person's other non-cancelled transactions in the MASAK window before this one's time
@@ -192,8 +192,8 @@ public static partial class Hd
         if (Cevir.Bos(i["personel"])) i["personel"] = app.Kimlik.Kullanici?.Id;
         if (Cevir.Bos(i["kalan_cari_cinsi"])) i["kalan_cari_cinsi"] = "TL";
         if (Cevir.Bos(i["durum"])) i["durum"] = "tamamlandi";
-        var h = IslemOnizle(app, i, kalemler);
-        foreach (var (alan, deger) in h.Ozet) i[alan] = deger;
+        var hesap = IslemOnizle(app, i, kalemler);
+        foreach (var (alan, deger) in hesap.Ozet) i[alan] = deger;
         if (Cevir.Bos(i["fatura_durumu"])) i["fatura_durumu"] = i.Ondalik("toplam_satis_tl") > 0 ? "kesilecek" : "gerekmez";
 
         decimal nakit = i.Ondalik("odeme_nakit"), sinir = Cevir.Ondalik(app.SektorAyar("nakit_sinir", 30000));
@@ -209,7 +209,7 @@ public static partial class Hd
         // New lines replace the stored ones: the pieces of the old lines go back to the showcase first.
         if (eski != null) ParcaDurumu(app, i.Id, "vitrinde");
         kalemler.Clear();
-        kalemler.AddRange(h.Kalemler);
+        kalemler.AddRange(hesap.Kalemler);
     }
 
     static void ParcaDurumu(Uygulama app, long islemId, string durum) =>
@@ -303,11 +303,11 @@ public static partial class Hd
     {
         var i = Cevir.Bos(m["islem_id"]) ? null : app.Bul("islem", m.Tam("islem_id"));
         if (Cevir.Bos(m["musteri_id"]) && i != null) m["musteri_id"] = i["musteri_id"];
-        var c = Cevir.Bos(m["musteri_id"]) ? null : app.Bul("musteri", m.Tam("musteri_id"));
-        if (c != null)
+        var musteri = Cevir.Bos(m["musteri_id"]) ? null : app.Bul("musteri", m.Tam("musteri_id"));
+        if (musteri != null)
             foreach (var (alan, kaynak) in new[] { ("ad_soyad", "unvan"), ("tckn", "tckn_vkn"), ("kimlik_belge_no", "kimlik_belge_no"),
                 ("dogum_tarihi", "dogum_tarihi"), ("adres", "adres"), ("telefon", "telefon"), ("uyruk", "uyruk") })
-                if (Cevir.Bos(m[alan]) && !Cevir.Bos(c[kaynak])) m[alan] = c[kaynak];
+                if (Cevir.Bos(m[alan]) && !Cevir.Bos(musteri[kaynak])) m[alan] = musteri[kaynak];
         if (Cevir.Bos(m["islem_tutari"]) && i != null) m["islem_tutari"] = i["brut_tutar_tl"];
     }
 

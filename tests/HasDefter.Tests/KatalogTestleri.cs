@@ -3,7 +3,7 @@ using Xunit;
 
 namespace HasDefter.Tests;
 
-/// <summary>Rates, products, cash boxes and customer accounts (Hd part 1) on the demo data.</summary>
+/// <summary>Rates, products, cash boxes and customer accounts on the demo data.</summary>
 public class KatalogTestleri
 {
     static readonly KaydetSecenek S = KaydetSecenek.SessizSecenek;
