@@ -67,7 +67,7 @@ public static class HdDemo
         var personel = new List<long> { tezgah1, tezgah2, tezgah1, muhasebe };
 
         // — Kurlar: has, döviz, gümüş ————————————————————————————————
-        foreach (var kur in new[]
+        foreach (var (sembol, alis, satis) in new[]
         {
             ("HAS",  5_880m,  5_920m),
             ("USD",  42.10m,  42.32m),
@@ -77,9 +77,9 @@ public static class HdDemo
         {
             // Rates missing from the catalogue are skipped rather than created. Only existing rate
             // rows get buy and sell prices.
-            var mevcut = Hd.Kur(app, kur.Item1);
+            var mevcut = Hd.Kur(app, sembol);
             if (mevcut is null) continue;
-            app.Kaydet("kur", new Kayit { ["ham_alis"] = kur.Item2, ["ham_satis"] = kur.Item3 },
+            app.Kaydet("kur", new Kayit { ["ham_alis"] = alis, ["ham_satis"] = satis },
                 degerKimlik: mevcut.Id, yan: null, s: s);
         }
 
@@ -88,8 +88,8 @@ public static class HdDemo
         // Fineness definitions are keyed by milyem. If two definitions share a milyem, the last
         // one listed wins. Every ayar[...] lookup below throws if the catalogue has no definition
         // for that milyem.
-        foreach (var ay in app.Listele("ayar_tanim"))
-            ayar[ay.Tam("milyem")] = ay.Id;
+        foreach (var ayarTanim in app.Listele("ayar_tanim"))
+            ayar[ayarTanim.Tam("milyem")] = ayarTanim.Id;
 
         // Açılış bakiyeleri; hurda kasaları ayarın milyemine göre.
         var acilis = new Dictionary<string, decimal>
@@ -130,7 +130,7 @@ public static class HdDemo
         // orders refer to these customers by index.
         for (int i = 0; i < 14; i++)
         {
-            var ad = new Kayit
+            var musteri = new Kayit
             {
                 ["unvan"] = Demo.AdSoyad(),
                 ["tur"] = "perakende",
@@ -143,7 +143,7 @@ public static class HdDemo
                 ["dogum_tarihi"] = i == 0 ? Yil(-34) : i == 1 ? Yil(-41, 3) : Demo.Tarih(-22_000, -7_500),
                 ["ozel_gun"] = i == 2 ? Yil(-6, 2) : Demo.Olasilik(35) ? Demo.Tarih(-9000, -400) : null,
                 ["vade_gun"] = i <= 2 ? 30 : 0,
-                ["has_limit"] = i <= 2 ? 20 : (object?)null,
+                ["has_limit"] = i <= 2 ? 20 : null,
                 ["risk_durumu"] = i == 13 ? "yuksek_risk" : "normal",
                 ["kvkk_onay"] = 1,
                 ["whatsapp_izin"] = i <= 3 || Demo.Olasilik(60) ? 1 : 0,
@@ -151,7 +151,7 @@ public static class HdDemo
             };
             // The list position equals the loop index, so musteriler[n] is the n-th customer
             // created here.
-            musteriler.Add(app.Kaydet("musteri", ad, s: s));
+            musteriler.Add(app.Kaydet("musteri", musteri, s: s));
         }
 
         long toptanciIstanbul = app.Kaydet("musteri", Sirali(
@@ -196,21 +196,21 @@ public static class HdDemo
             ("Gram Altın (1 g, 24 ayar)", 995L, 1.000m, "GRAM24", 90, 20),
         })
         {
-            var (ad, milyem, gramAyar, sembol, adet, kritik) = sarrafUrunu;
+            var (ad, milyem, standartGram, sembol, adet, kritik) = sarrafUrunu;
             // Coins are tracked by count. Only GRAM24 is put in the bar category; the others are
             // coins.
             sarrafiye[sembol] = app.Kaydet("urun_tanim", new Kayit
             {
                 ["ad"] = ad, ["kategori"] = sembol == "GRAM24" ? "gram_kulce" : "sarrafiye",
                 ["takip_tipi"] = "adet", ["ayar_id"] = ayar[milyem],
-                ["standart_brut_gram"] = gramAyar, ["kur_id"] = KurId(sembol),
+                ["standart_brut_gram"] = standartGram, ["kur_id"] = KurId(sembol),
                 ["acilis_adet"] = adet, ["kritik_stok"] = kritik, ["aktif"] = 1,
             }, yan: null, s: s);
         }
 
         // — Katalog: ad, kategori, milyem, satış milyemi, işçilik, gram aralığı,
         // (maliyet milyemi, taş gramı) ————————————————————————————————
-        var katalog = new Dictionary<string, (string, string, long, long, decimal, decimal, decimal, (long, decimal))>
+        var katalog = new Dictionary<string, (string Ad, string Kategori, long Milyem, long SatisMilyem, decimal Iscilik, decimal EnAzGram, decimal EnCokGram, (long, decimal) MaliyetTas)>
         {
             ["burma"] = ("Burma Bilezik", "bilezik", 916L, 940L, 0m, 9.5m, 21m, (922L, 0m)),
             ["ajda"] = ("Ajda Bilezik", "bilezik", 916L, 945L, 0m, 8m, 15m, (928L, 0m)),
@@ -229,8 +229,8 @@ public static class HdDemo
             // on each piece, created in the loop below.
             tanim[k] = app.Kaydet("urun_tanim", new Kayit
             {
-                ["ad"] = t.Item1, ["kategori"] = t.Item2, ["takip_tipi"] = "tekil_barkod",
-                ["ayar_id"] = ayar[t.Item3], ["satis_milyem"] = t.Item4, ["iscilik_tl"] = t.Item5,
+                ["ad"] = t.Ad, ["kategori"] = t.Kategori, ["takip_tipi"] = "tekil_barkod",
+                ["ayar_id"] = ayar[t.Milyem], ["satis_milyem"] = t.SatisMilyem, ["iscilik_tl"] = t.Iscilik,
                 ["kritik_stok"] = 2, ["aktif"] = 1,
             }, s: s);
         }
@@ -246,7 +246,7 @@ public static class HdDemo
         {
             // Cost fineness varies by -3 to +3 around the catalogue value for each piece, so
             // identical pieces show slightly different margins.
-            var (_, _, milyem, satis, iscilik, enAzGram, enCokGram, (maliyet, tas)) = katalog[k];
+            var (_, _, milyem, satisMilyem, iscilik, enAzGram, enCokGram, (maliyetMilyem, tas)) = katalog[k];
             parca[k] = [];
             for (int i = 0; i < adet; i++)
             {
@@ -258,8 +258,8 @@ public static class HdDemo
                     ["brut_gram"] = Demo.Ondalik(enAzGram, enCokGram, 2),
                     ["tas_gram"] = tas,
                     ["milyem"] = milyem,
-                    ["maliyet_milyem"] = maliyet + Demo.Sayi(-3, 3),
-                    ["satis_milyem"] = satis,
+                    ["maliyet_milyem"] = maliyetMilyem + Demo.Sayi(-3, 3),
+                    ["satis_milyem"] = satisMilyem,
                     ["iscilik_tl"] = iscilik,
                     ["tas_bilgisi"] = tektas ? Demo.Sec(new[]
                     {
@@ -279,7 +279,7 @@ public static class HdDemo
         static string Ts(int gun, string saat) => Gun(gun) + " " + saat + ":00";
 
         // Takes the last remaining piece of a catalogue key and removes it, so the same piece is
-        // never sold twice. If the list is empty, Count - 1 is -1 and RemoveAt throws. The calls
+        // never sold twice. If the list is empty, Count - 1 is -1 and reading that index throws. The calls
         // below use at most 5 of the 6 burma pieces and exactly all 4 kelepce pieces, so adding
         // another kelepce sale needs a higher count in the stock table.
         long ParcaAl(string k)
@@ -329,11 +329,11 @@ public static class HdDemo
             if (!v.ContainsKey("durum")) v["durum"] = "tamamlandi";
             return app.Kaydet("islem", v, yan: kalemler, s: s);
         }
-        Kayit Hrk(string k) => new()
+        Kayit ParcaKalemi(string k) => new()
         {
             ["yon"] = "satis", ["urun_id"] = ParcaAl(k),
         };
-        Kayit Srf(string sembol, int adet, string yon = "satis") => new()
+        Kayit SarrafiyeKalemi(string sembol, int adet, string yon = "satis") => new()
         {
             ["yon"] = yon, ["urun_tanim_id"] = sarrafiye[sembol], ["adet"] = adet,
         };
@@ -343,44 +343,44 @@ public static class HdDemo
             ["brut_gram"] = gram, ["tas_gram"] = tas,
         };
 
-        Islem(-44, "10:15", null, new[] { Hrk("kupe") });
-        Islem(-41, "11:30", musteriler[0], new[] { Hrk("alyans"), Hrk("alyans") }, "kart");
-        Islem(-38, "14:05", musteriler[1], new[] { Hrk("kelepce"), Alis(916, 9.4m) }, "karisik");
+        Islem(-44, "10:15", null, new[] { ParcaKalemi("kupe") });
+        Islem(-41, "11:30", musteriler[0], new[] { ParcaKalemi("alyans"), ParcaKalemi("alyans") }, "kart");
+        Islem(-38, "14:05", musteriler[1], new[] { ParcaKalemi("kelepce"), Alis(916, 9.4m) }, "karisik");
         Islem(-35, "16:20", musteriler[2], new[] { Alis(585, 7.85m) });
-        Islem(-33, "12:10", musteriler[3], new[] { Srf("CEYREK", 3), Srf("YARIM", 1) });
-        Islem(-30, "15:45", musteriler[4], new[] { Hrk("burma") }, "kart");
+        Islem(-33, "12:10", musteriler[3], new[] { SarrafiyeKalemi("CEYREK", 3), SarrafiyeKalemi("YARIM", 1) });
+        Islem(-30, "15:45", musteriler[4], new[] { ParcaKalemi("burma") }, "kart");
         Islem(-27, "10:50", musteriler[5], new[] { Alis(916, 12.6m, 0.3m) });
-        Islem(-26, "13:20", musteriler[1], new[] { Hrk("gurmet") }, "kart", 0.5m,
+        Islem(-26, "13:20", musteriler[1], new[] { ParcaKalemi("gurmet") }, "kart", 0.5m,
             new Kayit { ["kalan_cari_cinsi"] = "TL", ["aciklama"] = "Kalanı ay sonunda ödeyecek" });
-        Islem(-25, "13:30", musteriler[6], new[] { Hrk("tektas") }, "kart");
+        Islem(-25, "13:30", musteriler[6], new[] { ParcaKalemi("tektas") }, "kart");
         // The ids of these sales are kept for the compliance records below, which point back to
         // them.
-        long supheliIslem2 = Islem(-22, "11:00", musteriler[7], new[] { Hrk("gurmet"), Alis(585, 5.2m) });
-        Islem(-20, "17:10", musteriler[8], new[] { Srf("CEYREK", 5) }, "kart");
-        Islem(-18, "10:05", musteriler[9], new[] { Hrk("kolye") }, "karisik");
-        Islem(-15, "12:40", musteriler[10], new[] { Srf("CEYREK", 4, "alis") });
-        Islem(-13, "15:15", musteriler[0], new[] { Hrk("ajda"), Srf("GRAM24", 2) }, "kart", 0.6m,
+        long supheliIslem2 = Islem(-22, "11:00", musteriler[7], new[] { ParcaKalemi("gurmet"), Alis(585, 5.2m) });
+        Islem(-20, "17:10", musteriler[8], new[] { SarrafiyeKalemi("CEYREK", 5) }, "kart");
+        Islem(-18, "10:05", musteriler[9], new[] { ParcaKalemi("kolye") }, "karisik");
+        Islem(-15, "12:40", musteriler[10], new[] { SarrafiyeKalemi("CEYREK", 4, "alis") });
+        Islem(-13, "15:15", musteriler[0], new[] { ParcaKalemi("ajda"), SarrafiyeKalemi("GRAM24", 2) }, "kart", 0.6m,
             new Kayit { ["kalan_cari_cinsi"] = "TL" });
-        long supheliIslem1 = Islem(-10, "11:20", musteriler[2], new[] { Hrk("burma"), Alis(916, 8.0m) }, "karisik", 0.5m,
+        long supheliIslem1 = Islem(-10, "11:20", musteriler[2], new[] { ParcaKalemi("burma"), Alis(916, 8.0m) }, "karisik", 0.5m,
             new Kayit { ["kalan_cari_cinsi"] = "HAS" });
-        Islem(-8, "14:30", null, new[] { Hrk("kupe"), Hrk("alyans") }, "karisik");
+        Islem(-8, "14:30", null, new[] { ParcaKalemi("kupe"), ParcaKalemi("alyans") }, "karisik");
         Islem(-6, "16:00", musteriler[11], new[] { Alis(750, 4.4m) });
         // Two kelepce pieces and ten quarter coins are paid by transfer. This sale gets its own
         // compliance record.
         long masakIslem = Islem(-4, "10:40", musteriler[12],
-            new[] { Hrk("kelepce"), Hrk("kelepce"), Srf("CEYREK", 10) }, "havale");
-        Islem(-2, "13:15", null, new[] { Srf("CEYREK", 2) });
-        long iptalIslem = Islem(-1, "15:50", musteriler[13], new[] { Hrk("kupe") });
+            new[] { ParcaKalemi("kelepce"), ParcaKalemi("kelepce"), SarrafiyeKalemi("CEYREK", 10) }, "havale");
+        Islem(-2, "13:15", null, new[] { SarrafiyeKalemi("CEYREK", 2) });
+        long iptalIslem = Islem(-1, "15:50", musteriler[13], new[] { ParcaKalemi("kupe") });
         // Cancels the sale of the day before by updating only durum and aciklama on the existing
         // record. Its id comes from the Islem call above.
         app.Kaydet("islem", new Kayit
         {
             ["durum"] = "iptal", ["aciklama"] = "Müşteri vazgeçti; ürün vitrine iade edildi.",
         }, degerKimlik: iptalIslem, yan: null, s: s);
-        Islem(0, "09:40", musteriler[3], new[] { Hrk("burma") }, "kart");
+        Islem(0, "09:40", musteriler[3], new[] { ParcaKalemi("burma") }, "kart");
         Islem(0, "10:30", musteriler[4], new[] { Alis(916, 6.3m) });
-        Islem(0, "11:15", musteriler[5], new[] { Hrk("kelepce"), Hrk("burma"), Srf("CEYREK", 6) }, "kart");
-        Islem(0, "12:05", musteriler[6], new[] { Srf("ATA", 1), Srf("GRAM24", 2) }, "kart");
+        Islem(0, "11:15", musteriler[5], new[] { ParcaKalemi("kelepce"), ParcaKalemi("burma"), SarrafiyeKalemi("CEYREK", 6) }, "kart");
+        Islem(0, "12:05", musteriler[6], new[] { SarrafiyeKalemi("ATA", 1), SarrafiyeKalemi("GRAM24", 2) }, "kart");
 
         // — MASAK kayıtları ——————————————————————————————————————————
         app.Kaydet("masak_kayit", new Kayit
@@ -511,7 +511,7 @@ public static class HdDemo
         }, s: s);
         // Takes a burma piece out of the sale pool so it can be lent to a customer to show at
         // home. It must come after all burma sales that are meant to use other pieces.
-        long burmaVitrinde = ParcaAl("burma");
+        long emanetBurma = ParcaAl("burma");
         app.Kaydet("emanet", new Kayit
         {
             ["tarih"] = Gun(-4), ["yon"] = "musteriye_verildi", ["musteri_id"] = musteriler[9],
@@ -519,9 +519,9 @@ public static class HdDemo
             ["aciklama"] = "Eşine göstermek için aldı; beğenmezse iade edecek.",
         }, yan: new[]
         {
-            new Kayit { ["aciklama"] = "Burma bilezik", ["urun_id"] = burmaVitrinde,
+            new Kayit { ["aciklama"] = "Burma bilezik", ["urun_id"] = emanetBurma,
                 ["ayar_id"] = ayar[916], ["adet"] = 1,
-                ["brut_gram"] = app.Db.DegerOndalik("SELECT `brut_gram` FROM `urun` WHERE `id` = ?", burmaVitrinde), ["milyem"] = 916 },
+                ["brut_gram"] = app.Db.DegerOndalik("SELECT `brut_gram` FROM `urun` WHERE `id` = ?", emanetBurma), ["milyem"] = 916 },
         }, s: s);
         app.Kaydet("emanet", new Kayit
         {
@@ -607,34 +607,34 @@ public static class HdDemo
         });
 
         // — Gün sonu sayımları: biri TL kasada eksik, biri hurda tartı yuvarlaması ——
-        foreach (var (gun, par, duzelt, durum) in new (int gun, string? kasa, decimal fark, string durum)[]
+        foreach (var (gun, kasa, fark, durum) in new (int gun, string? kasa, decimal fark, string durum)[]
         {
             (-3, null, 0m, "onaylandi"),
             (-2, "TL", -50m, "kapatildi"),
             (-1, "hurda", 0.005m, "onaylandi"),
         })
         {
-            // Each end-of-day count starts from the system lines for that date, so it reflects all
-            // the movements saved above.
+            // Each end-of-day count starts from the system lines (cash boxes at the end of that date;
+            // showcase gold and coins as of now), so it reflects all the movements saved above.
             string tarih = Gun(gun);
             var kalemler = new List<Kayit>();
-            bool kuralKoydu = false;
+            bool farkEklendi = false;
             foreach (var satir in Hd.SistemKalemleri(app, tarih))
             {
                 decimal sayilan = satir.SistemMiktar;
                 // A line without a cash box gets an empty cins, which never matches a named box.
-                string kasaCins = satir.KasaId is { } kz
-                    ? app.Db.DegerMetin("SELECT `cins` FROM `kasa` WHERE `id` = ?", kz) : "";
-                // Only the first line whose box matches par is changed, by fark. A null par keeps
+                string kasaCins = satir.KasaId is { } kasaId
+                    ? app.Db.DegerMetin("SELECT `cins` FROM `kasa` WHERE `id` = ?", kasaId) : "";
+                // Only the first line whose box matches kasa is changed, by fark. A null kasa keeps
                 // every count equal to the system amount. For example, TL with -50 records 50 less
                 // counted in the first TL box line.
-                if (par is not null && !kuralKoydu && kasaCins == par)
-                { sayilan += duzelt; kuralKoydu = true; }
-                // A note is added only to the changed line, and it is chosen by par: a shortage
+                if (kasa is not null && !farkEklendi && kasaCins == kasa)
+                { sayilan += fark; farkEklendi = true; }
+                // A note is added only to the changed line, and it is chosen by kasa: a shortage
                 // note for TL, a rounding note otherwise.
                 kalemler.Add(satir.KayitOlarak(sayilan,
                     sayilan != satir.SistemMiktar
-                        ? par == "TL" ? "Kasada eksik; POS slipleri kontrol ediliyor." : "Tartı yuvarlaması"
+                        ? kasa == "TL" ? "Kasada eksik; POS slipleri kontrol ediliyor." : "Tartı yuvarlaması"
                         : null));
             }
             // Only the TL count carries a day note.
@@ -642,7 +642,7 @@ public static class HdDemo
             {
                 ["tarih"] = tarih, ["sayan"] = muhasebe,
                 ["durum"] = durum,
-                ["aciklama"] = par == "TL" ? "TL kasada 50 TL eksik; yönetici onayı bekleniyor." : null,
+                ["aciklama"] = kasa == "TL" ? "TL kasada 50 TL eksik; yönetici onayı bekleniyor." : null,
             }, yan: kalemler, s: s);
         }
     }
