@@ -58,7 +58,7 @@ public static class EtiketSayfasi
         }, durum.Length > 0 ? durum : null, "Vitrin + stok");
         durumSecim.Width = 150;
         OnayAlani farkKutu = Ui.OnayKutusu("Yalnız fiyatı değişecekler", farkOlanlar);
-        Button listele = Ui.Buton("Listele", "ikincil", "filtre", () => Sonuc());
+        Button listele = Ui.Buton("Listele", "ikincil", "filtre", () => FiltreUygula());
 
         WrapPanel filtre = new();
         foreach (UIElement o in new UIElement[] { ayarSecim, tanimSecim, durumSecim, farkKutu, listele })
@@ -95,12 +95,10 @@ public static class EtiketSayfasi
             yeniToplam += yeni;
             CheckBox onay = new() { IsChecked = true, VerticalAlignment = System.Windows.VerticalAlignment.Center, ToolTip = "Seç", Tag = u.Id };
             secimler.Add(onay);
-            // The id is copied into a local so each row's link opens its own product.
-            long odakId = u.Id;
             satirlar.Add(new object[]
             {
                 onay,
-                Ui.Baglanti(u.Metin("barkod"), () => Gezgin.Ac("urun", odakId)),
+                Ui.Baglanti(u.Metin("barkod"), () => Gezgin.Ac("urun", u.Id)),
                 app.GorunumAdi("urun_tanim", u.Tam("urun_tanim_id")),
                 app.GorunumAdi("ayar_tanim", u.Tam("ayar_id")),
                 Tr.SayiBicim(u["net_gram"], 3),
@@ -146,7 +144,7 @@ public static class EtiketSayfasi
             "yazıcısında ya da A4'te kesilerek); barkod Code 128 biçimindedir."));
         return s;
 
-        void Sonuc()
+        void FiltreUygula()
         {
             // Parameters are cleared and rebuilt from the current controls, so a filter set back
             // to "all" is dropped instead of lingering from the previous view.
@@ -158,17 +156,17 @@ public static class EtiketSayfasi
             b.Yenile();
         }
 
-        List<(Kayit Urun, decimal Yeni)> Secimli()
+        List<(Kayit Urun, decimal Yeni)> Secilenler()
         {
             // Each checkbox carries its product id in Tag, so the selection is matched by id
             // rather than by row position; an unchecked or indeterminate box is never selected.
-            HashSet<long> sec = secimler.Where(c => c.IsChecked == true).Select(c => (long)c.Tag!).ToHashSet();
-            return urunler.Where(x => sec.Contains(x.Urun.Id)).ToList();
+            HashSet<long> seciliIdler = secimler.Where(c => c.IsChecked == true).Select(c => (long)c.Tag!).ToHashSet();
+            return urunler.Where(x => seciliIdler.Contains(x.Urun.Id)).ToList();
         }
 
         void Guncelle()
         {
-            List<(Kayit Urun, decimal Yeni)> liste = Secimli();
+            List<(Kayit Urun, decimal Yeni)> liste = Secilenler();
             if (liste.Count == 0) { app.Bildir("uyari", "En az bir parça seçin."); return; }
             // The rate is checked again here because the button exists even when the rate is
             // missing; otherwise stored prices would be written back with a fresh label date.
@@ -211,7 +209,7 @@ public static class EtiketSayfasi
 
         void Yazdir()
         {
-            List<(Kayit Urun, decimal Yeni)> liste = Secimli();
+            List<(Kayit Urun, decimal Yeni)> liste = Secilenler();
             if (liste.Count == 0) { app.Bildir("uyari", "En az bir parça seçin."); return; }
             // Products are reloaded before printing so the labels show the stored price; a piece
             // updated just before appears with its new price, and one that no longer exists is

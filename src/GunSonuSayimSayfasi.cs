@@ -88,7 +88,7 @@ public static class GunSonuSayimSayfasi
         decimal tolTl = Cevir.Ondalik(app.SektorAyar("gun_sonu_tolerans_tl", 1));
         decimal tolG = Cevir.Ondalik(app.SektorAyar("gun_sonu_tolerans_gram", 0.01m));
         Dictionary<string, string> turAdi = new() { ["kasa"] = "Kasa", ["vitrin_ayar"] = "Vitrin tartımı", ["sarrafiye"] = "Sarrafiye" };
-        List<(SayiAlani, MetinAlani)> girdiler = [];
+        List<(SayiAlani Sayilan, MetinAlani Aciklama)> girdiler = [];
         List<object[]> satirlar = [];
         foreach (Hd.SistemKalemi s in sistem)
         {
@@ -100,23 +100,23 @@ public static class GunSonuSayimSayfasi
             sayilan.SabitBasamak = false;
             sayilan.Width = 130;
             sayilan.Kutu.ToolTip = "Boş: sistem miktarı (" + Hd.MiktarBicim(s.SistemMiktar, s.Birim) + ")";
-            MetinAlani acik = Ui.Metin(null, null, "Fark açıklaması");
+            MetinAlani aciklama = Ui.Metin(null, null, "Fark açıklaması");
             TextBlock fark = Ui.Yazi("—", true, 13);
             fark.HorizontalAlignment = HorizontalAlignment.Right;
             sayilan.Kutu.TextChanged += (_, _) =>
             {
                 // An empty box counts as the system amount, so the difference is zero and the row
                 // shows muted rather than red; the saved row uses the same fallback.
-                decimal f = (sayilan.Deger ?? s.SistemMiktar) - s.SistemMiktar;
+                decimal farkMiktar = (sayilan.Deger ?? s.SistemMiktar) - s.SistemMiktar;
                 // The difference is shown in TL by multiplying the unit difference by the row's
                 // unit value, e.g. -2 pieces at 3000 per piece shows -6000 TL.
-                fark.Text = Tr.SayiBicim(f * s.BirimDeger, 2) + " TL";
+                fark.Text = Tr.SayiBicim(farkMiktar * s.BirimDeger, 2) + " TL";
                 fark.SetResourceReference(TextBlock.ForegroundProperty,
-                    Math.Abs(f) > tol + 0.000000001m ? "DangerBrush" : sayilan.Deger is null ? "MutedBrush" : "TextBrush");
-                fark.FontWeight = Math.Abs(f) > tol + 0.000000001m ? FontWeights.SemiBold : FontWeights.Normal;
+                    Math.Abs(farkMiktar) > tol + 0.000000001m ? "DangerBrush" : sayilan.Deger is null ? "MutedBrush" : "TextBrush");
+                fark.FontWeight = Math.Abs(farkMiktar) > tol + 0.000000001m ? FontWeights.SemiBold : FontWeights.Normal;
             };
-            girdiler.Add((sayilan, acik));
-            satirlar.Add([turAdi.GetValueOrDefault(s.KalemTipi, ""), s.Aciklama, Hd.MiktarBicim(s.SistemMiktar, s.Birim), sayilan, fark, acik]);
+            girdiler.Add((sayilan, aciklama));
+            satirlar.Add([turAdi.GetValueOrDefault(s.KalemTipi, ""), s.Aciklama, Hd.MiktarBicim(s.SistemMiktar, s.Birim), sayilan, fark, aciklama]);
         }
 
         MetinAlani gunNotu = Ui.Metin("Gün sonu notu");
@@ -126,8 +126,8 @@ public static class GunSonuSayimSayfasi
         {
             // Rows and inputs are paired by position, so girdiler must stay in the same order as
             // sistem; both are filled in one loop above.
-            List<Kayit> kayitlar = sistem.Select((s, n) => s.KayitOlarak(girdiler[n].Item1.Deger ?? s.SistemMiktar,
-                string.IsNullOrWhiteSpace(girdiler[n].Item2.Deger) ? null : girdiler[n].Item2.Deger.Trim())).ToList();
+            List<Kayit> kayitlar = sistem.Select((s, n) => s.KayitOlarak(girdiler[n].Sayilan.Deger ?? s.SistemMiktar,
+                string.IsNullOrWhiteSpace(girdiler[n].Aciklama.Deger) ? null : girdiler[n].Aciklama.Deger.Trim())).ToList();
             // Approval is rechecked against yetkili, because the checkbox only exists for
             // authorised users.
             bool onay = yetkili && onayla?.Deger == true;
@@ -143,10 +143,10 @@ public static class GunSonuSayimSayfasi
                 // The saved record is read back because the total difference and the tolerance
                 // flag are computed on save, not on this screen.
                 Kayit sonuc = app.Bul("gun_sonu", id)!;
-                bool esikte = !Cevir.Bos(sonuc["tolerans_asimi"]);
-                app.Bildir(esikte ? "uyari" : "basari",
+                bool toleransAsildi = !Cevir.Bos(sonuc["tolerans_asimi"]);
+                app.Bildir(toleransAsildi ? "uyari" : "basari",
                     Tr.TarihBicim(tarih) + " gün sonu kaydedildi. Toplam fark: " + Tr.ParaBicim(sonuc["toplam_fark_tl"]) +
-                    (esikte && sonuc.Metin("durum") != "onaylandi" ? " — tolerans aşan fark yönetici onayı bekliyor." : "."));
+                    (toleransAsildi && sonuc.Metin("durum") != "onaylandi" ? " — tolerans aşan fark yönetici onayı bekliyor." : "."));
                 KayitIslemleri.Duyur("gun_sonu", id);
                 // The old error is cleared before refreshing so a successful save does not keep
                 // showing a previous failure.
@@ -169,7 +169,7 @@ public static class GunSonuSayimSayfasi
             }
         });
 
-        UIElement[] gövde =
+        UIElement[] govde =
         [
             Ui.Tablo(
                 [
@@ -185,7 +185,7 @@ public static class GunSonuSayimSayfasi
             Ui.Form([(gunNotu, AlanGenisligi.Tam)]),
             onayla ?? (UIElement)Ui.Ipucu("Kayıt \"Kapatıldı\" durumunda açılır; onay yöneticidedir."),
         ];
-        ust.Children.Add(Ui.Kart(Ui.Dikey(12, gövde), "Sayım — " + Tr.TarihUzun(tarih), kaydet));
+        ust.Children.Add(Ui.Kart(Ui.Dikey(12, govde), "Sayım — " + Tr.TarihUzun(tarih), kaydet));
 
         return new SayfaIcerigi(ust)
         {

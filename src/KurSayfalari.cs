@@ -42,7 +42,7 @@ namespace HasDefter {
             // Each editable cell is registered under (record id, field name) as it is built. The
             // save handler reads back only the pairs registered here, so fields shown as plain
             // text are never written.
-            object Alan(Kayit k, string alan) {
+            object GirdiKutusu(Kayit k, string alan) {
                 var t = Ui.Sayi(null, k.OndalikVeyaNull(alan), 4);
                 t.SabitBasamak = false;
                 t.Width = 104;
@@ -51,13 +51,12 @@ namespace HasDefter {
             }
             var satirlar = kurlar.Select(k => {
                 bool hasBazli = k.Metin("kaynak") == "has_bazli";
-                long id = k.Id;
-                return new object[] { Ui.Kalin(k.Metin("sembol")), Ui.Baglanti(k.Metin("ad"), () => Gezgin.Ac("kur", id)),
+                return new object[] { Ui.Kalin(k.Metin("sembol")), Ui.Baglanti(k.Metin("ad"), () => Gezgin.Ac("kur", k.Id)),
                     hasBazli ? Ui.Rozet("Has × " + Tr.SayiKisa(k["has_karsiligi"], 4), "sari") : Ui.Rozet("Elle", "mavi"),
-                    yetkili && !hasBazli ? Alan(k, "ham_alis") : Bicim(k["ham_alis"]),
-                    yetkili && !hasBazli ? Alan(k, "ham_satis") : Bicim(k["ham_satis"]),
-                    yetkili ? Alan(k, "alis_makas") : Tr.SayiKisa(k["alis_makas"], 2),
-                    yetkili ? Alan(k, "satis_makas") : Tr.SayiKisa(k["satis_makas"], 2),
+                    yetkili && !hasBazli ? GirdiKutusu(k, "ham_alis") : Bicim(k["ham_alis"]),
+                    yetkili && !hasBazli ? GirdiKutusu(k, "ham_satis") : Bicim(k["ham_satis"]),
+                    yetkili ? GirdiKutusu(k, "alis_makas") : Tr.SayiKisa(k["alis_makas"], 2),
+                    yetkili ? GirdiKutusu(k, "satis_makas") : Tr.SayiKisa(k["satis_makas"], 2),
                     k.Metin("makas_tipi") == "tutar" ? "TL" : "%",
                     Bicim(k["alis_fiyat"]), Ui.Kalin(Bicim(k["satis_fiyat"])), Cevir.Bos(k["son_guncelleme"]) ? "—" : Tr.TarihSaatBicim(k["son_guncelleme"]) };
             }).ToList();
@@ -74,15 +73,15 @@ namespace HasDefter {
                     // only when Dene reports success, but the page is refreshed in both cases.
                     if (KayitIslemleri.Dene(app, () => app.Db.Islem(() => {
                         foreach (var k in kurlar) {
-                            var kanat = new Kayit();
+                            var degisiklik = new Kayit();
                             foreach (var alan in new[] { "ham_alis", "ham_satis", "alis_makas", "satis_makas" })
-                                if (girdiler.TryGetValue((k.Id, alan), out var t) && t.Deger is { } v) kanat[alan] = v;
+                                if (girdiler.TryGetValue((k.Id, alan), out var t) && t.Deger is { } v) degisiklik[alan] = v;
                             // Has bazlı sembollerde ham fiyat otomatiktir; elle giriş yok sayılır.
-                            if (k.Metin("kaynak") == "has_bazli") { kanat.Remove("ham_alis"); kanat.Remove("ham_satis"); }
+                            if (k.Metin("kaynak") == "has_bazli") { degisiklik.Remove("ham_alis"); degisiklik.Remove("ham_satis"); }
                             // Every symbol is saved, even when no field was changed, which renews
                             // each symbol's update time as the hint text says. sayi therefore
                             // counts symbols saved, not symbols edited.
-                            app.Kaydet("kur", kanat, k.Id, null, KaydetSecenek.SessizSecenek);
+                            app.Kaydet("kur", degisiklik, k.Id, null, KaydetSecenek.SessizSecenek);
                             sayi++;
                         }
                     })))
@@ -99,12 +98,12 @@ namespace HasDefter {
                     "Has bazlı sembollerde ham fiyat = has karşılığı × HAS alış / satış fiyatı. Kaydet, tüm sembollerin güncelleme saatini yeniler.")),
                     "Kurlar ve makaslar", kaydet));
                 // Ons → HAS türetmesi elle tetiklenir.
-                decimal usdOto = Hd.KurFiyat(app, "USD", "satis");
+                decimal usdSatis = Hd.KurFiyat(app, "USD", "satis");
                 var ons = Ui.Sayi("Ons altın (USD)", null, 2, null, false, null, null, 0); ons.SabitBasamak = false;
                 // The USD/TL box is prefilled with the stored USD sell rate only when it is
                 // positive; otherwise it starts empty.
-                var usdTl = Ui.Sayi("USD / TL", usdOto > 0 ? usdOto : null, 4, null, false, null, null, 0); usdTl.SabitBasamak = false; // Kayıtlı USD satış kuru önceden dolu gelir
-                var doldur = Ui.Buton("HAS fiyatını türet", "ikincil", etiket: "hesap", tiklandi: () => {
+                var usdTl = Ui.Sayi("USD / TL", usdSatis > 0 ? usdSatis : null, 4, null, false, null, null, 0); usdTl.SabitBasamak = false; // Kayıtlı USD satış kuru önceden dolu gelir
+                var turet = Ui.Buton("HAS fiyatını türet", "ikincil", etiket: "hesap", tiklandi: () => {
                     if (KayitIslemleri.Dene(app, () => app.Db.Islem(() => {
                         // An empty box counts as 0. Per the hint text the result is ons × USD/TL ÷
                         // 31.1035, so 2000 USD × 40 TL gives about 2572.06 TL per gram. Any
@@ -121,10 +120,10 @@ namespace HasDefter {
                     }
                     b.Yenile();
                 });
-                icerik.Children.Add(Ui.Kart(Ui.Dikey(10, Ui.Form(((UIElement)ons, AlanGenisligi.Yarim), ((UIElement)usdTl, AlanGenisligi.Yarim)), Ui.Ipucu(
+                icerik.Children.Add(Ui.Kart(Ui.Dikey(10, Ui.Form((ons, AlanGenisligi.Yarim), (usdTl, AlanGenisligi.Yarim)), Ui.Ipucu(
                     "Saf altın gram fiyatı = ons × USD/TL ÷ 31,1035. Sonuç HAS ham alış ve satış fiyatına yazılır, HAS satırındaki makaslar uygulanır. " +
                     "Canlı kur sağlayıcısı bağlantısı yol haritasındadır.")),
-                    "Ons'tan has fiyatı türet", doldur));
+                    "Ons'tan has fiyatı türet", turet));
             } else icerik.Children.Add(Ui.Kart(tablo, "Kurlar (yalnızca yönetici değiştirebilir)"));
             return new SayfaIcerigi(icerik) {
                 Aksiyonlar = { Ui.Buton("Vitrin ekranını aç", "ana", etiket: "dis_baglanti", tiklandi: () => VitrinPenceresi.Ac(app)),
@@ -151,7 +150,7 @@ namespace HasDefter {
         static readonly System.Windows.Media.Brush Kirmizi = Dondur(System.Windows.Media.Color.FromRgb(163, 38, 27));
 
         /// <summary>
-        /// olcek scales every size and margin. Values above 1 mark the full-screen use and switch
+        /// olcek scales the font sizes and most margins and paddings. Values above 1 mark the full-screen use and switch
         /// the corners to square; at 1 the board keeps rounded corners for embedding inside the
         /// page.
         /// </summary>
@@ -172,26 +171,26 @@ namespace HasDefter {
             yigin.Children.Add(new Border { Background = Ust, CornerRadius = olcek > 1 ? new CornerRadius(0) : new CornerRadius(10, 10, 0, 0), Child = baslik });
             // Kurlar bayatsa kırmızı uyarı bandı gösterilir.
             if (Hd.KurBayat(app)) {
-                var ys = Hd.KurYasiDk(app);
+                var kurYasi = Hd.KurYasiDk(app);
                 yigin.Children.Add(new Border { Background = Kirmizi, CornerRadius = new CornerRadius(8), Margin = new Thickness(24 * olcek, 12 * olcek, 24 * olcek, 0),
-                    Padding = new Thickness(12 * olcek, 8 * olcek, 12 * olcek, 8 * olcek), Child = new TextBlock { Text = "Fiyatlar güncel değil" + (ys.HasValue ? $" — son güncelleme {ys} dakika önce" : ""), Foreground = Brushes.White, FontSize = 18 * olcek, TextAlignment = TextAlignment.Center, TextWrapping = TextWrapping.Wrap } });
+                    Padding = new Thickness(12 * olcek, 8 * olcek, 12 * olcek, 8 * olcek), Child = new TextBlock { Text = "Fiyatlar güncel değil" + (kurYasi.HasValue ? $" — son güncelleme {kurYasi} dakika önce" : ""), Foreground = Brushes.White, FontSize = 18 * olcek, TextAlignment = TextAlignment.Center, TextWrapping = TextWrapping.Wrap } });
             }
             var tablo = new Grid { Margin = new Thickness(24 * olcek, 10 * olcek, 24 * olcek, 0) };
             tablo.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             // Both price columns are Auto with a minimum width, so short values still line up
             // under the headers while the name column takes the remaining space.
-            tablo.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto), MinWidth = 150 * olcek });
-            tablo.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto), MinWidth = 150 * olcek });
+            tablo.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto, MinWidth = 150 * olcek });
+            tablo.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto, MinWidth = 150 * olcek });
             int satir = 0;
-            void Ekle(string a, string n, string t, bool baslik) {
+            void Ekle(string ad, string alis, string satis, bool baslikSatiri) {
                 tablo.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                double yazi = (baslik ? 17 : 24) * olcek;
-                for (int s = 0; s < 3; s++) {
-                    var el = new TextBlock { Text = s == 0 ? a : s == 1 ? n : t, FontSize = yazi,
-                        TextAlignment = s == 0 ? TextAlignment.Left : TextAlignment.Right, Foreground = baslik ? Soluk : (s == 0 ? Brushes.White : (s == 2 ? Altin : Metin)),
-                        FontWeight = !baslik && s == 2 ? FontWeights.Bold : FontWeights.Normal };
-                    var hucre = new Border { Child = el, BorderBrush = baslik ? Ust : Cizgi, BorderThickness = new Thickness(0, 0, 0, baslik ? 2 : 1), Padding = new Thickness(8 * olcek, 7 * olcek, 8 * olcek, 7 * olcek) };
-                    Grid.SetRow(hucre, satir); Grid.SetColumn(hucre, s);
+                double yaziBoyu = (baslikSatiri ? 17 : 24) * olcek;
+                for (int sutun = 0; sutun < 3; sutun++) {
+                    var el = new TextBlock { Text = sutun == 0 ? ad : sutun == 1 ? alis : satis, FontSize = yaziBoyu,
+                        TextAlignment = sutun == 0 ? TextAlignment.Left : TextAlignment.Right, Foreground = baslikSatiri ? Soluk : (sutun == 0 ? Brushes.White : (sutun == 2 ? Altin : Metin)),
+                        FontWeight = !baslikSatiri && sutun == 2 ? FontWeights.Bold : FontWeights.Normal };
+                    var hucre = new Border { Child = el, BorderBrush = baslikSatiri ? Ust : Cizgi, BorderThickness = new Thickness(0, 0, 0, baslikSatiri ? 2 : 1), Padding = new Thickness(8 * olcek, 7 * olcek, 8 * olcek, 7 * olcek) };
+                    Grid.SetRow(hucre, satir); Grid.SetColumn(hucre, sutun);
                     tablo.Children.Add(hucre);
                 }
                 satir++;
@@ -222,13 +221,13 @@ namespace HasDefter {
             void Guncelle() => gorunum.Child = new Border { Width = 1100, Child = Pano(app, 1.2) };
             Guncelle();
             pencere.Content = gorunum;
-            var zaman = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(30) };
-            zaman.Tick += (_, __) => Guncelle();
+            var zamanlayici = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(30) };
+            zamanlayici.Tick += (_, __) => Guncelle();
             // The timer starts only once the window has loaded and stops when it closes, so a
             // closed vitrin stops rebuilding the board. The first board is drawn synchronously
             // above, so the 30 second wait applies only to later refreshes.
-            pencere.Loaded += (_, __) => zaman.Start();
-            pencere.Closed += (_, __) => zaman.Stop();
+            pencere.Loaded += (_, __) => zamanlayici.Start();
+            pencere.Closed += (_, __) => zamanlayici.Stop();
             pencere.KeyDown += (_, e) => { if (e.Key == System.Windows.Input.Key.Escape) pencere.Close(); };
             pencere.MouseDoubleClick += (_, __) => pencere.Close();
             pencere.Show();

@@ -17,7 +17,7 @@ namespace HasDefter;
 public static class TezgahSayfasi
 {
     private const int BarkodSayisi = 6;
-    private const int HurdaSatiri = 4;
+    private const int HurdaSatirSayisi = 4;
 
     private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
@@ -34,15 +34,15 @@ public static class TezgahSayfasi
         var ayarlar = app.Listele("ayar_tanim",
             new Kosul { ["aktif"] = 1, ["maden"] = "altin" }, "vitrin_sira ASC").ToDictionary(a => a.Id);
 
-        var barkodlar = Enumerable.Range(0, BarkodSayisi).Select(n => ls("barkod_" + n)).ToArray();
+        var barkodlar = Enumerable.Range(0, BarkodSayisi).Select(n => Parametre("barkod_" + n)).ToArray();
 
         long cariId = 0;
         // Prefill only on first open; once the user has submitted, an empty barcode or customer
         // field must stay empty instead of being refilled from the context.
         if (!taslak)                                            // açılış: gezgin bağlamı barkodu/cariyi önden doldurur
-            if (Hd.Metin(b.Varlik) == "urun" && b.Id is { } uid and not 0)
-            { if (app.Db.Satir("SELECT `barkod` FROM `urun` WHERE `id` = ?", uid) is { } urunSatiri) barkodlar[0] = urunSatiri.Metin("barkod"); }
-            else if (Hd.Metin(b.Varlik) == "musteri" && b.Id is { } pid and not 0) cariId = pid;
+            if (Hd.Metin(b.Varlik) == "urun" && b.Id is { } urunId and not 0)
+            { if (app.Db.Satir("SELECT `barkod` FROM `urun` WHERE `id` = ?", urunId) is { } urunSatiri) barkodlar[0] = urunSatiri.Metin("barkod"); }
+            else if (Hd.Metin(b.Varlik) == "musteri" && b.Id is { } baglamCariId and not 0) cariId = baglamCariId;
 
         var hatalar = new List<string>();
         var kalemler = new List<Kayit>();
@@ -54,16 +54,16 @@ public static class TezgahSayfasi
 
         // sarrafiye/gram altın satışı
         foreach (var u in urunler)
-            if ((long)Hd.Sayi(ls("ss_" + u.Id)) is > 0 and var adet)
+            if ((long)Hd.Sayi(Parametre("ss_" + u.Id)) is > 0 and var adet)
                 kalemler.Add(new Kayit { ["yon"] = "satis", ["urun_tanim_id"] = u.Id, ["adet"] = adet });
         // müşteriden alınan hurda
         var hurdaSatirlari = new List<HurdaSatir>();
         // Every scrap row is parsed, even empty ones, because the table below redraws all
-        // HurdaSatiri rows from this list by index.
-        for (var i = 0; i < HurdaSatiri; i++)
+        // HurdaSatirSayisi rows from this list by index.
+        for (var i = 0; i < HurdaSatirSayisi; i++)
         {
-            var satir = new HurdaSatir((long)Hd.Sayi(ls("h_ayar_" + i)), Hd.Sayi(ls("h_brut_" + i)), Hd.Sayi(ls("h_tas_" + i)),
-                (long)Hd.Sayi(ls("h_mil_" + i)));
+            var satir = new HurdaSatir((long)Hd.Sayi(Parametre("h_ayar_" + i)), Hd.Sayi(Parametre("h_brut_" + i)), Hd.Sayi(Parametre("h_tas_" + i)),
+                (long)Hd.Sayi(Parametre("h_mil_" + i)));
             hurdaSatirlari.Add(satir);
             // A row with no gross weight is treated as unused and skipped silently; a weighed row
             // without a valid purity is reported instead of dropped.
@@ -75,37 +75,37 @@ public static class TezgahSayfasi
 
         // müşteriden alınan sarrafiye (adet, alış fiyatından)
         foreach (var u in urunler)
-            if ((long)Hd.Sayi(ls("sa_" + u.Id)) is > 0 and var adet)
+            if ((long)Hd.Sayi(Parametre("sa_" + u.Id)) is > 0 and var adet)
                 kalemler.Add(new Kayit { ["yon"] = "alis", ["urun_tanim_id"] = u.Id, ["adet"] = adet });
 
         // ── fiş üst kaydı ──
-        var fisM = (long)Hd.Sayi(ls("musteri_id"));
+        var musteriId = (long)Hd.Sayi(Parametre("musteri_id"));
         // The typed customer wins; the opening context customer is only a fallback, and zero
         // becomes null on the header.
-        if (fisM == 0) fisM = cariId;                              // müşteri alanı dolmadıysa açılıştaki cari
+        if (musteriId == 0) musteriId = cariId;                              // müşteri alanı dolmadıysa açılıştaki cari
         var ust = new Kayit
         {
             ["tarih_saat"] = Tr.Simdi(),
-            ["musteri_id"] = fisM != 0 ? fisM : null,
+            ["musteri_id"] = musteriId != 0 ? musteriId : null,
             ["personel"] = app.Kimlik.Kullanici?.Id,
-            ["iskonto_tl"] = Hd.Sayi(ls("iskonto_tl")),
-            ["odeme_nakit"] = Hd.Sayi(ls("odeme_nakit")),
-            ["odeme_kart"] = Hd.Sayi(ls("odeme_kart")),
-            ["odeme_havale"] = Hd.Sayi(ls("odeme_havale")),
-            ["odeme_usd"] = Hd.Sayi(ls("odeme_usd")),
-            ["odeme_eur"] = Hd.Sayi(ls("odeme_eur")),
-            ["odeme_has"] = Hd.Sayi(ls("odeme_has")),
-            ["pos_slip_no"] = ls("pos_slip_no") is { Length: > 0 } sl ? sl : null,
-            ["kalan_cari_cinsi"] = ls("kalan_cari_cinsi") == "HAS" ? "HAS" : "TL",
-            ["nakit_onay"] = ls("nakit_onay") == "1" ? 1 : 0,
-            ["aciklama"] = ls("aciklama") is { Length: > 0 } ac ? ac : null,
+            ["iskonto_tl"] = Hd.Sayi(Parametre("iskonto_tl")),
+            ["odeme_nakit"] = Hd.Sayi(Parametre("odeme_nakit")),
+            ["odeme_kart"] = Hd.Sayi(Parametre("odeme_kart")),
+            ["odeme_havale"] = Hd.Sayi(Parametre("odeme_havale")),
+            ["odeme_usd"] = Hd.Sayi(Parametre("odeme_usd")),
+            ["odeme_eur"] = Hd.Sayi(Parametre("odeme_eur")),
+            ["odeme_has"] = Hd.Sayi(Parametre("odeme_has")),
+            ["pos_slip_no"] = Parametre("pos_slip_no") is { Length: > 0 } sl ? sl : null,
+            ["kalan_cari_cinsi"] = Parametre("kalan_cari_cinsi") == "HAS" ? "HAS" : "TL",
+            ["nakit_onay"] = Parametre("nakit_onay") == "1" ? 1 : 0,
+            ["aciklama"] = Parametre("aciklama") is { Length: > 0 } ac ? ac : null,
             ["durum"] = "tamamlandi",
         };
         var kurEski = Hd.KurBayat(app);
         // Errors from a failed save come back through "_hata" as one joined string, since Kaydet
         // clears nothing but writes that key before Yenile.
-        var sunumHata = ls("_hata");
-        if (sunumHata.Length > 0) hatalar.Add(sunumHata);
+        var kayitHatasi = Parametre("_hata");
+        if (kayitHatasi.Length > 0) hatalar.Add(kayitHatasi);
 
         // ── önizleme (DB'ye yazmaz) ──
         Hd.IslemHesabi? onizleme = null;
@@ -140,7 +140,7 @@ public static class TezgahSayfasi
         var musteriler = app.Listele("musteri", new Kosul { ["aktif"] = 1 }, "unvan ASC", 1000, 0);
         var musteriSecim = AramaliSecim("Cari", musteriler.Select(m
             => new SecimOgesi(m.Id.ToString(Inv), $"{m.Metin("unvan")} · {m.Metin("kod")}")).ToList(),
-            fisM != 0 ? fisM.ToString(Inv) : null, "Aramak için yazın…");
+            musteriId != 0 ? musteriId.ToString(Inv) : null, "Aramak için yazın…");
         var cariKart = Kart(Dikey(8, musteriSecim,
             Ipucu("Kalan tutar cariye yazılacaksa, MASAK eşiği aşılıyorsa ya da gider pusulası gerekiyorsa cari seçin."),
             Buton("Yeni cari", "hayalet", "ekle", () =>
@@ -158,7 +158,7 @@ public static class TezgahSayfasi
 
         var barkodGirdileri = barkodlar.Select((bk, n) => Metin((n + 1) + ". barkod", bk)).ToList();
         var sarrafiyeSatis = urunler.Select(SarrafiyeSatisAlani).ToList();
-        var sarrafiye = Kart(Dikey(10, Form(barkodGirdileri.Select(g => ((UIElement)g, AlanGenisligi.Yarim)).ToArray()),
+        var satisKarti = Kart(Dikey(10, Form(barkodGirdileri.Select(g => ((UIElement)g, AlanGenisligi.Yarim)).ToArray()),
             UstBaslik("Sarrafiye ve gram altın (adet)"),
             Form(sarrafiyeSatis.Select(x => ((UIElement)x.Item2, AlanGenisligi.Yarim)).ToArray())), "Müşteriye satış");
 
@@ -166,25 +166,25 @@ public static class TezgahSayfasi
             $"{a.Metin("ad")} ({a.Tam("milyem")})")).ToList();
         var hurdaGirdileri = new List<(SecimAlani Ayar, SayiAlani Brut, SayiAlani Tas, SayiAlani Mil)>();
         var tabloSatirlari = new List<object[]>();
-        for (var i = 0; i < HurdaSatiri; i++)
+        for (var i = 0; i < HurdaSatirSayisi; i++)
         {
             var satir = hurdaSatirlari[i];
             // Zero or negative values are shown as empty fields so the form round-trips through
             // parameters without printing 0.
-            var ay = Secim(null, ayarSecenek, satir.Ayar == 0 ? null : satir.Ayar.ToString(Inv), "Ayar seçin…");
-            var br = Sayi(null, satir.Brut <= 0 ? null : (decimal?)satir.Brut, 3, "g");
-            br.SabitBasamak = false;
-            var ta = Sayi(null, satir.Tas <= 0 ? null : (decimal?)satir.Tas, 3, "g");
-            ta.SabitBasamak = false;
+            var ayarSecim = Secim(null, ayarSecenek, satir.Ayar == 0 ? null : satir.Ayar.ToString(Inv), "Ayar seçin…");
+            var brutAlani = Sayi(null, satir.Brut <= 0 ? null : (decimal?)satir.Brut, 3, "g");
+            brutAlani.SabitBasamak = false;
+            var tasAlani = Sayi(null, satir.Tas <= 0 ? null : (decimal?)satir.Tas, 3, "g");
+            tasAlani.SabitBasamak = false;
             // Applied purity accepts whole numbers 0 to 1000; 0 or empty means the purity's
             // default scrap buying purity is used.
-            var mi = Sayi(null, satir.Mil <= 0 ? null : (decimal?)satir.Mil, 0, null, false, null, null, 0, 1000);
-            hurdaGirdileri.Add((ay, br, ta, mi));
-            tabloSatirlari.Add(new object[] { (i + 1).ToString(Inv), ay, br, ta, mi });
+            var milyemAlani = Sayi(null, satir.Mil <= 0 ? null : (decimal?)satir.Mil, 0, null, false, null, null, 0, 1000);
+            hurdaGirdileri.Add((ayarSecim, brutAlani, tasAlani, milyemAlani));
+            tabloSatirlari.Add(new object[] { (i + 1).ToString(Inv), ayarSecim, brutAlani, tasAlani, milyemAlani });
         }
         var varsayilanMilyemler = string.Join(" · ", ayarlar.Values.Select(a => $"{a.Metin("ad")}: {a.Tam("hurda_alis_milyem")}"));
         var sarrafiyeAlis = urunler.Select(SarrafiyeAlisAlani).ToList();
-        var hurda = Kart(Dikey(10, Tablo(new TabloSutunu[]
+        var alimKarti = Kart(Dikey(10, Tablo(new TabloSutunu[]
                 {
                     new("#", false, "28", 0, false), new("Ayar", false, "1.6*", 0, false), new("Brüt gram", false, "*", 0, false),
                     new("Taş gramı", false, "*", 0, false), new("Alış milyemi", false, "*", 0, false),
@@ -209,7 +209,7 @@ public static class TezgahSayfasi
             ust.Tam("nakit_onay") == 1);
         // The confirmation box exists only while rates are stale; Kaydet refuses to save a
         // stale-rate receipt unless "kur_onay" is "1".
-        var kurOnay = kurEski ? OnayKutusu("Kur güncel değil — mevcut kurla devam et", ls("kur_onay") == "1") : null;
+        var kurOnay = kurEski ? OnayKutusu("Kur güncel değil — mevcut kurla devam et", Parametre("kur_onay") == "1") : null;
         var aciklama = Metin("Açıklama", ust.MetinVeyaNull("aciklama"));
         var odeme = Kart(Dikey(10, Form((nakit, AlanGenisligi.Yarim), (kart, AlanGenisligi.Yarim), (havale, AlanGenisligi.Yarim),
                 (dolar, AlanGenisligi.Yarim), (euro, AlanGenisligi.Yarim), (hasOdeme, AlanGenisligi.Yarim), (slip, AlanGenisligi.Yarim),
@@ -228,7 +228,7 @@ public static class TezgahSayfasi
             Kaydet(app, b);
         });
 
-        var unsurIcerigi = Dikey(16, cariKart, sarrafiye, hurda, odeme, Yatay(8, hesapDugmesi, kaydetDugmesi));
+        var unsurIcerigi = Dikey(16, cariKart, satisKarti, alimKarti, odeme, Yatay(8, hesapDugmesi, kaydetDugmesi));
         var unsurOnizlemesi = Dikey(16);
         if (onizleme != null)
         {
@@ -239,23 +239,23 @@ public static class TezgahSayfasi
                 new("", false, "Auto", 0, false), new("Satır (net g · milyem · has g)", false, "*", 0, false), new("Tutar", true, "Auto", 0, false),
             }, fisSatirlari), "Fiş önizlemesi"));
 
-            var kar = new List<(string Etiket, object Deger)>();
-            kar.Add(("Çıkan has (müşteriye)", Hd.Gram(ozet.Ondalik("cikan_has"), 3)));
-            kar.Add(("Giren has (müşteriden)", Hd.Gram(ozet.Ondalik("giren_has"), 3)));
-            kar.Add(("Net has", Kalin(Hd.Gram(ozet.Ondalik("net_has"), 3))));
+            var ozetSatirlari = new List<(string Etiket, object Deger)>();
+            ozetSatirlari.Add(("Çıkan has (müşteriye)", Hd.Gram(ozet.Ondalik("cikan_has"), 3)));
+            ozetSatirlari.Add(("Giren has (müşteriden)", Hd.Gram(ozet.Ondalik("giren_has"), 3)));
+            ozetSatirlari.Add(("Net has", Kalin(Hd.Gram(ozet.Ondalik("net_has"), 3))));
 
-            kar.Add(("Satış toplamı", Tr.ParaBicim(ozet["toplam_satis_tl"], "₺")));
-            kar.Add(("Alış (hurda) toplamı", Tr.ParaBicim(ozet["toplam_alis_tl"], "₺")));
+            ozetSatirlari.Add(("Satış toplamı", Tr.ParaBicim(ozet["toplam_satis_tl"], "₺")));
+            ozetSatirlari.Add(("Alış (hurda) toplamı", Tr.ParaBicim(ozet["toplam_alis_tl"], "₺")));
             var netTutar = ozet.Ondalik("net_tutar_tl");
-            kar.Add(("Net tutar", Yatay(6,
+            ozetSatirlari.Add(("Net tutar", Yatay(6,
                 Yazi(Tr.ParaBicim(Math.Abs(netTutar), "₺"), false, 16, true),
                 Rozet(netTutar >= 0 ? "Müşteri öder" : "Kuyumcu öder", netTutar >= 0 ? "yesil" : "turuncu"))));
             var kalan = ozet.Ondalik("kalan_tl");
-            kar.Add(("Ödenen (TL karşılığı)", Tr.ParaBicim(ozet["odenen_tl"], "₺")));
+            ozetSatirlari.Add(("Ödenen (TL karşılığı)", Tr.ParaBicim(ozet["odenen_tl"], "₺")));
             // Positive remainder is customer debt, negative is the jeweller's debt; in HAS mode
             // the TL amount is divided by the pure-gold selling rate, floored at 0.01 to avoid
             // division by zero, e.g. 6,000 TL at 3,000 TL/g shows 2.000 has.
-            kar.Add(("Kalan", kalan == 0 ? (object)Rozet("Ödeme tamam", "yesil") : Dikey(4,
+            ozetSatirlari.Add(("Kalan", kalan == 0 ? Rozet("Ödeme tamam", "yesil") : Dikey(4,
                 Kalin(Tr.ParaBicim(Math.Abs(kalan), "₺")),
                 Rozet((kalan > 0 ? "müşteri borcu" : "müşteri alacağı") + " → " +
                       (ust.Metin("kalan_cari_cinsi") == "HAS"
@@ -263,21 +263,21 @@ public static class TezgahSayfasi
                           : "TL") + " cariye", "kirmizi"))));
             // Profit is shown only to users allowed to see it.
             if (Hd.KarGorur(app))
-                kar.Add(("Has kâr", Hd.Gram(ozet.Ondalik("has_kar"), 3) + " (" + Tr.ParaBicim(ozet["kar_tl"], "₺") + ")"));
+                ozetSatirlari.Add(("Has kâr", Hd.Gram(ozet.Ondalik("has_kar"), 3) + " (" + Tr.ParaBicim(ozet["kar_tl"], "₺") + ")"));
             // Special base and VAT apply to sales only, so a receipt that only buys from the
             // customer hides this line.
             if (ozet.Ondalik("toplam_satis_tl") > 0)
-                kar.Add(("Özel matrah / KDV", Tr.ParaBicim(ozet["ozel_matrah_tl"], "₺") + " / " + Tr.ParaBicim(ozet["kdv_tl"], "₺") + " (külçe " + Tr.ParaBicim(ozet["kulce_bedeli_tl"], "₺") + ")"));
+                ozetSatirlari.Add(("Özel matrah / KDV", Tr.ParaBicim(ozet["ozel_matrah_tl"], "₺") + " / " + Tr.ParaBicim(ozet["kdv_tl"], "₺") + " (külçe " + Tr.ParaBicim(ozet["kulce_bedeli_tl"], "₺") + ")"));
 
-            unsurOnizlemesi.Children.Add(Kart(TanimListesi(kar.Select(x => new KeyValuePair<string, object?>(x.Etiket, x.Deger)), 1), "Özet"));
+            unsurOnizlemesi.Children.Add(Kart(TanimListesi(ozetSatirlari.Select(x => new KeyValuePair<string, object?>(x.Etiket, x.Deger)), 1), "Özet"));
 
-            var masak = Cevir.Ondalik(app.SektorAyar("masak_esik", 185000));
+            var masakEsik = Cevir.Ondalik(app.SektorAyar("masak_esik", 185000));
             // Either this receipt alone or the linked total with the customer's recent
             // transactions can cross the threshold; a threshold of 0 disables the check.
-            if (masak > 0 && (ozet.Ondalik("brut_tutar_tl") >= masak || ozet.Ondalik("baglantili_toplam") >= masak))
-                unsurOnizlemesi.Children.Add(Uyari($"MASAK eşiği ({Tr.ParaBicim(masak, "₺")}) aşılıyor — işlem {Tr.ParaBicim(ozet["brut_tutar_tl"], "₺")}, bağlantılı toplam {Tr.ParaBicim(ozet["baglantili_toplam"], "₺")}. Kayıttan sonra kimlik tespit formu açılır; form doldurulana kadar işlem tamamlanmaz.",
+            if (masakEsik > 0 && (ozet.Ondalik("brut_tutar_tl") >= masakEsik || ozet.Ondalik("baglantili_toplam") >= masakEsik))
+                unsurOnizlemesi.Children.Add(Uyari($"MASAK eşiği ({Tr.ParaBicim(masakEsik, "₺")}) aşılıyor — işlem {Tr.ParaBicim(ozet["brut_tutar_tl"], "₺")}, bağlantılı toplam {Tr.ParaBicim(ozet["baglantili_toplam"], "₺")}. Kayıttan sonra kimlik tespit formu açılır; form doldurulana kadar işlem tamamlanmaz.",
                     "uyari"));
-            else if (masak > 0 && ozet.Ondalik("baglantili_toplam") >= masak * 0.8m)
+            else if (masakEsik > 0 && ozet.Ondalik("baglantili_toplam") >= masakEsik * 0.8m)
                 unsurOnizlemesi.Children.Add(Uyari($"Müşterinin son işlemleriyle toplam {Tr.ParaBicim(ozet["baglantili_toplam"], "₺")} — MASAK eşiğine yaklaşıyor.", "bilgi"));
             if (nakitSinir > 0 && ust.Ondalik("odeme_nakit") > nakitSinir)
                 unsurOnizlemesi.Children.Add(Uyari($"Nakit tutar {Tr.ParaBicim(nakitSinir, "₺")} sınırını aşıyor; banka / kart ile tahsil edin" +
@@ -313,7 +313,7 @@ public static class TezgahSayfasi
 
         // Every missing parameter reads as an empty string, so numeric parsing and equality checks
         // never see null.
-        string ls(string k) => Hd.Metin(b.Al(k, null));
+        string Parametre(string k) => Hd.Metin(b.Al(k, null));
 
         (decimal Alis, decimal Satis) KurFiyatlari(Kayit t)
         {
@@ -327,7 +327,7 @@ public static class TezgahSayfasi
         (long, SayiAlani) SarrafiyeSatisAlani(Kayit t)
         {
             var satis = KurFiyatlari(t).Satis;
-            var adet = (long)Hd.Sayi(ls("ss_" + t.Id));
+            var adet = (long)Hd.Sayi(Parametre("ss_" + t.Id));
             return (t.Id, Sayi($"{t.Metin("ad")} · {Tr.ParaBicim(satis, "₺")} · stok {Tr.SayiBicim(Hd.TanimStok(app, t, 0), 0)}",
                 adet <= 0 ? null : (decimal?)adet, 0));
         }
@@ -335,7 +335,7 @@ public static class TezgahSayfasi
         (long, SayiAlani) SarrafiyeAlisAlani(Kayit t)
         {
             var alis = KurFiyatlari(t).Alis;
-            var adet = (long)Hd.Sayi(ls("sa_" + t.Id));
+            var adet = (long)Hd.Sayi(Parametre("sa_" + t.Id));
             return (t.Id, Sayi($"{t.Metin("ad")} · alış {Tr.ParaBicim(alis, "₺")}", adet <= 0 ? null : (decimal?)adet, 0));
         }
 
@@ -413,8 +413,7 @@ public static class TezgahSayfasi
         // Line items are rebuilt here from parameters with the same rules as the preview, so what
         // is saved matches what was previewed.
         var urunler = app.Listele("urun_tanim", new Kosul { ["takip_tipi"] = "adet", ["aktif"] = 1 }, "id ASC");
-        var ayarlar = app.Listele("ayar_tanim", new Kosul { ["aktif"] = 1, ["maden"] = "altin" }, "vitrin_sira ASC");
-        var ayarIdleri = ayarlar.Select(a => a.Id).ToHashSet();
+        var ayarIdleri = app.Listele("ayar_tanim", new Kosul { ["aktif"] = 1, ["maden"] = "altin" }, "vitrin_sira ASC").Select(a => a.Id).ToHashSet();
 
         var hatalar = new List<string>();
         var kalemler = new List<Kayit>();
@@ -422,7 +421,7 @@ public static class TezgahSayfasi
         // barkodla satılanlar
         for (var i = 0; i < BarkodSayisi; i++)
         {
-            var barkod = ls("barkod_" + i);
+            var barkod = Parametre("barkod_" + i);
             if (barkod.Length == 0) continue;
             if (app.Listele("urun", new Kosul { ["barkod"] = barkod }, null, 1).FirstOrDefault() is { } urun)
                 kalemler.Add(new Kayit { ["yon"] = "satis", ["urun_id"] = urun.Id });
@@ -431,57 +430,57 @@ public static class TezgahSayfasi
 
         // müşteriye satılan sarrafiye / gram altın
         foreach (var u in urunler)
-            if ((long)Hd.Sayi(ls("ss_" + u.Id)) is > 0 and var adet)
+            if ((long)Hd.Sayi(Parametre("ss_" + u.Id)) is > 0 and var adet)
                 kalemler.Add(new Kayit { ["yon"] = "satis", ["urun_tanim_id"] = u.Id, ["adet"] = adet });
 
         // müşteriden alınan hurda
-        for (var a = 0; a < HurdaSatiri; a++)
+        for (var i = 0; i < HurdaSatirSayisi; i++)
         {
-            var ayar = (long)Hd.Sayi(ls("h_ayar_" + a));
-            var brut = Hd.Sayi(ls("h_brut_" + a));
-            var mil = (long)Hd.Sayi(ls("h_mil_" + a));
+            var ayar = (long)Hd.Sayi(Parametre("h_ayar_" + i));
+            var brut = Hd.Sayi(Parametre("h_brut_" + i));
+            var mil = (long)Hd.Sayi(Parametre("h_mil_" + i));
             if (brut <= 0) continue;
-            // Unlike the preview, a row with an unknown purity is skipped with an error so no item
-            // is added for it.
-            if (!ayarIdleri.Contains(ayar)) { hatalar.Add($"{a + 1}. hurda satırında ayar seçin."); continue; }
+            // As in the preview, a row with an unknown purity is skipped with an error so no item is
+            // added for it.
+            if (!ayarIdleri.Contains(ayar)) { hatalar.Add($"{i + 1}. hurda satırında ayar seçin."); continue; }
             kalemler.Add(new()
             {
                 ["yon"] = "alis",
                 ["ayar_id"] = ayar,
                 ["brut_gram"] = brut,
-                ["tas_gram"] = Hd.Sayi(ls("h_tas_" + a)),
+                ["tas_gram"] = Hd.Sayi(Parametre("h_tas_" + i)),
                 ["uygulanan_milyem"] = mil > 0 ? mil : null,
             });
         }
 
         // müşteriden alınan sarrafiye
         foreach (var u in urunler)
-            if ((long)Hd.Sayi(ls("sa_" + u.Id)) is > 0 and var adet)
+            if ((long)Hd.Sayi(Parametre("sa_" + u.Id)) is > 0 and var adet)
                 kalemler.Add(new Kayit { ["yon"] = "alis", ["urun_tanim_id"] = u.Id, ["adet"] = adet });
 
         // Save refuses an empty receipt; the preview merely shows the empty card in that case.
         if (kalemler.Count == 0) hatalar.Add("Fişe en az bir satış ya da alış satırı ekleyin.");
-        if (Hd.KurBayat(app) && ls("kur_onay") != "1")
+        if (Hd.KurBayat(app) && Parametre("kur_onay") != "1")
             hatalar.Add("Kurlar güncel değil. Kur yönetimi ekranından güncelleyin ya da \"Kur güncel değil — mevcut kurla devam et\" kutusunu işaretleyin.");
         if (hatalar.Count == 0)
         {
-            var musteriId = (long)Hd.Sayi(ls("musteri_id"));
+            var musteriId = (long)Hd.Sayi(Parametre("musteri_id"));
             var kayit = new Kayit
             {
                 ["tarih_saat"] = Tr.Simdi(),
                 ["musteri_id"] = musteriId != 0 ? musteriId : null,
                 ["personel"] = app.Kimlik.Kullanici?.Id,
-                ["iskonto_tl"] = Hd.Sayi(ls("iskonto_tl")),
-                ["odeme_nakit"] = Hd.Sayi(ls("odeme_nakit")),
-                ["odeme_kart"] = Hd.Sayi(ls("odeme_kart")),
-                ["odeme_havale"] = Hd.Sayi(ls("odeme_havale")),
-                ["odeme_usd"] = Hd.Sayi(ls("odeme_usd")),
-                ["odeme_eur"] = Hd.Sayi(ls("odeme_eur")),
-                ["odeme_has"] = Hd.Sayi(ls("odeme_has")),
-                ["pos_slip_no"] = ls("pos_slip_no") is { Length: > 0 } sl ? sl : null,
-                ["kalan_cari_cinsi"] = ls("kalan_cari_cinsi") == "HAS" ? "HAS" : "TL",
-                ["nakit_onay"] = ls("nakit_onay") == "1" ? 1 : 0,
-                ["aciklama"] = ls("aciklama") is { Length: > 0 } ac ? ac : null,
+                ["iskonto_tl"] = Hd.Sayi(Parametre("iskonto_tl")),
+                ["odeme_nakit"] = Hd.Sayi(Parametre("odeme_nakit")),
+                ["odeme_kart"] = Hd.Sayi(Parametre("odeme_kart")),
+                ["odeme_havale"] = Hd.Sayi(Parametre("odeme_havale")),
+                ["odeme_usd"] = Hd.Sayi(Parametre("odeme_usd")),
+                ["odeme_eur"] = Hd.Sayi(Parametre("odeme_eur")),
+                ["odeme_has"] = Hd.Sayi(Parametre("odeme_has")),
+                ["pos_slip_no"] = Parametre("pos_slip_no") is { Length: > 0 } sl ? sl : null,
+                ["kalan_cari_cinsi"] = Parametre("kalan_cari_cinsi") == "HAS" ? "HAS" : "TL",
+                ["nakit_onay"] = Parametre("nakit_onay") == "1" ? 1 : 0,
+                ["aciklama"] = Parametre("aciklama") is { Length: > 0 } ac ? ac : null,
                 ["durum"] = "tamamlandi",
             };
 
@@ -522,7 +521,7 @@ public static class TezgahSayfasi
         b.Parametreler["_hata"] = string.Join(" ", hatalar.Distinct());
         b.Yenile();
 
-        string ls(string k) => Hd.Metin(b.Al(k, null));
+        string Parametre(string k) => Hd.Metin(b.Al(k, null));
     }
 
     /// <summary>
