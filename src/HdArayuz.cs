@@ -110,8 +110,8 @@ public static class HdArayuz
       Ui.Istatistik("Fire", k["fire_has"] != null ? Hd.Gram(k.Ondalik("fire_has")) + " · %" + Tr.SayiKisa(k["fire_orani"]) : "—", "alev", fireAsimi ? "kirmizi" : "gri", "Tolerans %" + Tr.SayiKisa(k["fire_tolerans_yuzde"])),
     };
     var govde = Ui.Dikey(10, Ui.Izgara(kartlar, 2));
-    // The warning stays until a manager approval value is present, even if the tolerance flag is
-    // set.
+    // The warning shows while the tolerance flag is set and stays until a manager approval value
+    // is present.
     if (fireAsimi && Cevir.Bos(k["yonetici_onay"]))
       govde.Children.Add(Ui.Uyari("Fire toleransı aşıldı; iş \"Hazır\" yapılmadan önce yönetici onayı gerekir.", "hata"));
     var musteri = app.Db.Satir("SELECT `unvan`, `telefon` FROM `musteri` WHERE `id` = ?", k.Tam("musteri_id"));
@@ -187,25 +187,24 @@ public static class HdArayuz
     // Maps "MM-dd" for today and the next six days to the days remaining (0–6). Invariant culture
     // keeps the keys in the same digit format as the stored dates.
     for (var j = 0; j < 7; j++) gunler[bugun.AddDays(j).ToString("MM-dd", CultureInfo.InvariantCulture)] = j;
-    var liste = new List<(int kalan, long id, object[] hucreler)>();
-    var rows = app.Db.Satirlar("SELECT `id`, `unvan`, `telefon`, `dogum_tarihi`, `ozel_gun`, `whatsapp_izin` FROM `musteri` WHERE `aktif` = 1 AND (`dogum_tarihi` IS NOT NULL OR `ozel_gun` IS NOT NULL)");
-    foreach (var m in rows)
-      foreach (var alan in new[] { ("dogum_tarihi", "Doğum günü"), ("ozel_gun", "Yıldönümü") })
+    var liste = new List<(int sira, long id, object[] hucreler)>();
+    foreach (var m in app.Db.Satirlar("SELECT `id`, `unvan`, `telefon`, `dogum_tarihi`, `ozel_gun`, `whatsapp_izin` FROM `musteri` WHERE `aktif` = 1 AND (`dogum_tarihi` IS NOT NULL OR `ozel_gun` IS NOT NULL)"))
+      foreach (var (alan, gunAdi) in new[] { ("dogum_tarihi", "Doğum günü"), ("ozel_gun", "Yıldönümü") })
       {
-        var t = m.Metin(alan.Item1);
+        var t = m.Metin(alan);
         // Takes the "MM-dd" part of a "yyyy-MM-dd" value so the year is ignored and the date
         // recurs every year. Values shorter than 10 characters yield an empty key and are skipped.
         var gun = t.Length >= 10 ? t.Substring(5, 5) : "";
         if (gun.Length == 0 || !gunler.TryGetValue(gun, out var kalan)) continue;
         var tarih = kalan == 0 ? Ui.Rozet("Bugün", "yesil", true) : (object)Tr.TarihBicim(bugun.AddDays(kalan));
-        var wa = Cevir.Bos(m["whatsapp_izin"]) ? null : Hd.Wa(m.Metin("telefon"), $"Sayın {m.Metin("unvan")}, {Tr.TrKucuk(alan.Item2)} kutlu olsun! {app.Ayar("firma_adi")} ailesi olarak nice mutlu yıllar dileriz.");
+        var wa = Cevir.Bos(m["whatsapp_izin"]) ? null : Hd.Wa(m.Metin("telefon"), $"Sayın {m.Metin("unvan")}, {Tr.TrKucuk(gunAdi)} kutlu olsun! {app.Ayar("firma_adi")} ailesi olarak nice mutlu yıllar dileriz.");
         object eylem = wa == null ? Ui.Yazi("izin yok", true) : Ui.Baglanti("WhatsApp tebrik", () => Ileti.Baglanti(wa));
         // The sort key is days left × 1000 plus the running count, so entries on the same day keep
-        // the order they were read in. For example, the fifth entry two days ahead gets 2004. This
-        // only holds while one day has fewer than 1000 entries.
-        liste.Add((kalan * 1000 + liste.Count, m.Id, new object[] { m.Metin("unvan"), alan.Item2, tarih, eylem }));
+        // the order they were read in. For example, the fifth entry read, if it is two days ahead, gets
+        // 2004. This only holds while the whole list has fewer than 1000 entries.
+        liste.Add((kalan * 1000 + liste.Count, m.Id, new object[] { m.Metin("unvan"), gunAdi, tarih, eylem }));
       }
-    liste = liste.OrderBy(x => x.kalan).ToList();
+    liste = liste.OrderBy(x => x.sira).ToList();
     return Ui.Tablo(new[] { new TabloSutunu("Müşteri"), new TabloSutunu("Özel gün", false, "Auto"), new TabloSutunu("Tarih", false, "Auto"), new TabloSutunu("", false, "Auto") },
       liste.Select(x => x.hucreler).ToList(), null, i => Gezgin.Ac("musteri", liste[i].id), "Önümüzdeki 7 günde doğum günü / yıldönümü yok.");
   }

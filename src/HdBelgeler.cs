@@ -239,12 +239,12 @@ public static class HdBelgeler
             // four seeded keys starts from zero instead of throwing.
             bakiye[cins] = Hd.Yuvarla((bakiye.TryGetValue(cins, out var onceki) ? onceki : 0) + h.Ondalik("borc") - h.Ondalik("alacak"), 3);
             // Movement types without a display name are printed with their raw code.
-            var nedGenel = Hd.CariTur.TryGetValue(h.Metin("tur"), out var nedGorunum) ? nedGorunum : h.Metin("tur");
+            var turAdi = Hd.CariTur.TryGetValue(h.Metin("tur"), out var gorunenAd) ? gorunenAd : h.Metin("tur");
             satirlar.Add(new[]
             {
                 Tr.TarihBicim(h["tarih"]),
                 K(h.Metin("belge_no")),
-                K(nedGenel) + (Cevir.Bos(h["aciklama"]) ? string.Empty : "\n" + K(h.Metin("aciklama"))),
+                K(turAdi) + (Cevir.Bos(h["aciklama"]) ? string.Empty : "\n" + K(h.Metin("aciklama"))),
                 cins,
                 h.Ondalik("borc") > 0 ? Bicim(cins, h.Ondalik("borc")) : string.Empty,
                 h.Ondalik("alacak") > 0 ? Bicim(cins, h.Ondalik("alacak")) : string.Empty,

@@ -65,11 +65,11 @@ public static class HdRaporlar
             // use a 0.01 tolerance, gold 0.0005 since it is in grams with finer precision.
             if (System.Math.Abs(bk["TL"]) < 0.01m && System.Math.Abs(bk["USD"]) < 0.01m
                 && System.Math.Abs(bk["EUR"]) < 0.01m && System.Math.Abs(bk["HAS"]) < 0.0005m) continue;
-            decimal tlKar = Hd.CariTlKarsilik(app, bk);
+            decimal tlKarsilik = Hd.CariTlKarsilik(app, bk);
             // Totals are kept per kind, never summed across kinds; only the lira equivalent is
             // added into a single total.
-            foreach (var cin in Hd.CariCinsleri) toplam[cin] += bk[cin];
-            tlToplam += tlKar;
+            foreach (var cins in Hd.CariCinsleri) toplam[cins] += bk[cins];
+            tlToplam += tlKarsilik;
             // The customer id list stays index-aligned with the rows so a row click opens the
             // right customer.
             musteriler.Add(k.Id);
@@ -81,19 +81,19 @@ public static class HdRaporlar
                 Tr.SayiBicim(bk["USD"], 2),
                 Tr.SayiBicim(bk["EUR"], 2),
                 Hd.Gram(bk["HAS"]),
-                Ui.Kalin(Tr.ParaBicim(tlKar, "₺")),
+                Ui.Kalin(Tr.ParaBicim(tlKarsilik, "₺")),
                 vadeGecmis.TryGetValue(k.Id, out var vg) ? Ui.Rozet($"{vg} vadesi geçen", "kirmizi") : (object)"",
             ]);
         }
 
-        var tur2 = Ui.Secim(null,
+        var turSecim = Ui.Secim(null,
             turler.Select(kv => new SecimOgesi(kv.Key, kv.Value)), tur.Length > 0 ? tur : null, "Tüm cari türleri");
-        tur2.Width = 230;
+        turSecim.Width = 230;
         var sz = Ui.Buton("Süz", etiket: "filtre", tip: "ikincil", tiklandi: () =>
         {
             b.Parametreler.Remove("tur");
             // Choosing "all types" leaves the parameter removed so the filter is cleared.
-            if (!string.IsNullOrEmpty(tur2.SeciliDeger)) b.Parametreler["tur"] = tur2.SeciliDeger;
+            if (!string.IsNullOrEmpty(turSecim.SeciliDeger)) b.Parametreler["tur"] = turSecim.SeciliDeger;
             b.Yenile();
         });
         var liste = Ui.Tablo(new[]
@@ -107,7 +107,7 @@ public static class HdRaporlar
             Hd.Gram(toplam["HAS"]), Ui.Kalin(Tr.ParaBicim(tlToplam, "₺")), null],
             i => Gezgin.Ac("musteri", musteriler[i]), bosYazi: "Bakiyesi olan cari yok.");
         return Ui.Dikey(16,
-            Ui.Kart(Filtre(tur2, sz)),
+            Ui.Kart(Filtre(turSecim, sz)),
             Ui.Kart(liste, "Cari bakiyeleri (artı: cari bize borçlu, eksi: biz borçluyuz)"),
             Ui.Ipucu("Bakiyeler cins bazında tutulur, kurlar karıştırılmaz. TL karşılığı yalnızca bilgi " +
                      "amaçlıdır: USD / EUR / HAS anlık alış kurlarıyla çevrilir."));
@@ -122,7 +122,7 @@ public static class HdRaporlar
         string bas = Alan.TarihCoz(Hd.Metin(b.Al("bas"))) ?? Tr.TarihEkle(Tr.Bugun(), -30);
         string bit = Alan.TarihCoz(Hd.Metin(b.Al("bit"))) ?? Tr.Bugun();
         // bas and bit are always "yyyy-MM-dd" here, either from TarihCoz or from the default of
-        // the last 30 days up to today, so ParaseExact is given that format.
+        // the last 30 days up to today, so ParseExact is given that format.
         var basG = Ui.Tarih(null, System.DateTime.ParseExact(bas, "yyyy-MM-dd", Inv));
         basG.Width = 150;
         var bitG = Ui.Tarih(null, System.DateTime.ParseExact(bit, "yyyy-MM-dd", Inv));
@@ -162,7 +162,7 @@ public static class HdRaporlar
                     {
                         // The trade is announced and the page refreshed only when a new record was
                         // actually saved; a cancelled form returns null and changes nothing.
-                        if (Gezgin.YeniKayit("masak_kayit", (object)new { islem_id = id }) is not null)
+                        if (Gezgin.YeniKayit("masak_kayit", new { islem_id = id }) is not null)
                         { KayitIslemleri.Duyur("islem", id); b.Yenile(); }
                     })
                     : null,

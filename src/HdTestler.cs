@@ -52,27 +52,27 @@ public static class HdTestler
     {
         d.Test("Has dönüşümü, etiket fiyatı, barkodlu satış, özel matrah ve iptal", app =>
         {
-            long b = AyarId(app, 916);
+            long ayar22 = AyarId(app, 916);
             long bilezik = app.Db.DegerTam("SELECT `id` FROM `urun_tanim` WHERE `takip_tipi` = 'tekil_barkod' ORDER BY `id`");
 
             // 10,5 g brüt altın + 0,5 g taş ⇒ 10 g net, 9,16 g has (ÜYP, 16: "iş yaparken").
-            long uid = app.Kaydet("urun", new Kayit { ["urun_tanim_id"] = bilezik, ["ayar_id"] = b, ["brut_gram"] = 10.5m, ["tas_gram"] = 0.5m, ["milyem"] = 916, ["maliyet_milyem"] = 920, ["satis_milyem"] = 950, ["iscilik_tl"] = 0, ["durum"] = "vitrinde" }, null, null, S);
+            long uid = app.Kaydet("urun", new Kayit { ["urun_tanim_id"] = bilezik, ["ayar_id"] = ayar22, ["brut_gram"] = 10.5m, ["tas_gram"] = 0.5m, ["milyem"] = 916, ["maliyet_milyem"] = 920, ["satis_milyem"] = 950, ["iscilik_tl"] = 0, ["durum"] = "vitrinde" }, null, null, S);
             Kayit urun = app.Bul("urun", uid);
             app.Dogrula(Yakin(urun["net_gram"], 10.0m, 0.0005m), "Net gram 10,000 olmalı, bulunan: " + M(urun["net_gram"]));
             app.Dogrula(Yakin(urun["has_gram"], 9.16m, 0.0005m), "Has gram 9,160 olmalı (10 × 916 / 1000), bulunan: " + M(urun["has_gram"]));
 
             // Etiket fiyatı: 10 × 950 / 1000 = 9,50 g has ⇒ yuvarlama birimine yukarı tamamlanır.
-            decimal has = Hd.KurFiyat(app, "HAS", "satis");
-            decimal maliyetHas = Hd.KurFiyat(app, "HAS", "alis");
+            decimal hasSatis = Hd.KurFiyat(app, "HAS", "satis");
+            decimal hasAlis = Hd.KurFiyat(app, "HAS", "alis");
             decimal birim = Cevir.Ondalik(app.SektorAyar("yuvarlama_tl", 10));
             // The amount is rounded to two places first and only then ceilinged to the rounding
             // unit. With a unit of 10, 12,345.67 becomes 12,350, so the tag price is never below
             // the gold value.
-            decimal etiket = Math.Ceiling(Hd.Yuvarla(9.50m * has, 2) / birim) * birim;
+            decimal etiket = Math.Ceiling(Hd.Yuvarla(9.50m * hasSatis, 2) / birim) * birim;
             app.Dogrula(Yakin(urun["etiket_fiyat"], etiket, 0.01m), $"Etiket fiyatı {etiket} olmalı, bulunan: " + M(urun["etiket_fiyat"]));
 
             // Barkodlu teslim: durum ve kasa akışı kendiliğinden gelmeli (ÜYP, 4.1).
-            decimal tutar = Hd.Yuvarla(9.5m * has, 2);
+            decimal tutar = Hd.Yuvarla(9.5m * hasSatis, 2);
             long iid = app.Kaydet("islem", new Kayit { ["odeme_kart"] = tutar }, null,
                 [new Kayit { ["yon"] = "satis", ["urun_id"] = uid }], S);
             Kayit islem = app.Bul("islem", iid);
@@ -84,15 +84,15 @@ public static class HdTestler
             app.Dogrula(Yakin(islem["kalan_tl"], 0, 0.009m), "Kalan 0 olmalı, bulunan: " + M(islem["kalan_tl"]));
 
             // Özel matrah: satış tutarından 9,16 g hasın alış bedeli düşülür (KDVK 28/2-f-(a)).
-            decimal funda = Hd.Yuvarla(9.16m * maliyetHas, 2);
+            decimal kulce = Hd.Yuvarla(9.16m * hasAlis, 2);
             // The special base is floored at zero. A sale below the gold's purchase cost yields a
             // base of 0 and so no VAT.
-            decimal disMatrah = Hd.Yuvarla(Math.Max(0m, tutar - funda), 2);
+            decimal matrah = Hd.Yuvarla(Math.Max(0m, tutar - kulce), 2);
             decimal oran = Cevir.Ondalik(app.SektorAyar("kdv_orani", 20));
-            app.Dogrula(Yakin(islem["ozel_matrah_tl"], disMatrah, 0.01m), $"Özel matrah {disMatrah} olmalı, bulunan: " + M(islem["ozel_matrah_tl"]));
+            app.Dogrula(Yakin(islem["ozel_matrah_tl"], matrah, 0.01m), $"Özel matrah {matrah} olmalı, bulunan: " + M(islem["ozel_matrah_tl"]));
             // VAT is extracted from a VAT-inclusive base. At a rate of 20, a base of 1,200 gives
             // 1,200 × 20 / 120 = 200.
-            app.Dogrula(Yakin(islem["kdv_tl"], Hd.Yuvarla(disMatrah * oran / (100 + oran), 2), 0.01m),
+            app.Dogrula(Yakin(islem["kdv_tl"], Hd.Yuvarla(matrah * oran / (100 + oran), 2), 0.01m),
                         "KDV özel matrahın iç yüzdesi olmalı, bulunan: " + M(islem["kdv_tl"]));
             app.Dogrula(app.Bul("urun", uid).Metin("durum") == "satildi", "Satılan parça \"Satıldı\" olmalı.");
 
@@ -116,28 +116,28 @@ public static class HdTestler
 
         d.Test("Takas: hurda mahsubu, karışık ödeme, kalanın HAS cariye yazılması ve negatif stok engeli", app =>
         {
-            long b = AyarId(app, 916);
+            long ayar22 = AyarId(app, 916);
             long ceyrek = SarrafiyeId(app, "CEYREK");
             long mid = app.Kaydet("musteri", new Kayit { ["unvan"] = "Takas Test Müşterisi", ["tur"] = "perakende",
                                                         ["tckn_vkn"] = Demo.Tckn(), ["aktif"] = 1 }, null, null, S);
 
             // 2 adet çeyrek (stoktan düşer) + 10 g 22 ayar hurda; 10.000 TL nakit ödeme.
             decimal stok = Hd.TanimStok(app, ceyrek);
-            long hurdaKasa = Hd.KasaBul(app, "hurda", b);
-            decimal hurdaK = Hd.KasaBakiye(app, hurdaKasa);
+            long hurdaKasa = Hd.KasaBul(app, "hurda", ayar22);
+            decimal hurdaOnceki = Hd.KasaBakiye(app, hurdaKasa);
             long tlKasa = Hd.KasaBul(app, "TL");
-            decimal tlK = Hd.KasaBakiye(app, tlKasa);
+            decimal tlOnceki = Hd.KasaBakiye(app, tlKasa);
 
             // `kalan_cari_cinsi` set to HAS makes any leftover balance post to the customer's gold
             // account instead of the TL account.
             long iid = app.Kaydet("islem", new Kayit { ["musteri_id"] = mid, ["odeme_nakit"] = 10000, ["kalan_cari_cinsi"] = "HAS" }, null,
                 [new Kayit { ["yon"] = "satis", ["urun_tanim_id"] = ceyrek, ["adet"] = 2 },
-                 new Kayit { ["yon"] = "alis", ["ayar_id"] = b, ["brut_gram"] = 10 }], S);
+                 new Kayit { ["yon"] = "alis", ["ayar_id"] = ayar22, ["brut_gram"] = 10 }], S);
             Kayit islem = app.Bul("islem", iid);
             decimal hasKur = islem.Ondalik("has_satis_kuru");
             decimal hurdaKur = islem.Ondalik("has_alis_kuru");
 
-            long hurdaMilyem = app.Db.DegerTam("SELECT `hurda_alis_milyem` FROM `ayar_tanim` WHERE `id` = ?", b);
+            long hurdaMilyem = app.Db.DegerTam("SELECT `hurda_alis_milyem` FROM `ayar_tanim` WHERE `id` = ?", ayar22);
             decimal cikan = Hd.Yuvarla(2 * Hd.KurFiyat(app, "CEYREK", "satis"), 2);
             // Scrap is credited at the purity's `hurda_alis_milyem` and priced at the gold buying
             // rate. The purity stated on the item line is not used.
@@ -164,8 +164,8 @@ public static class HdTestler
             app.Dogrula(Yakin(cari["TL"], 0, 0.009m), "TL cari etkilenmemeli, bulunan: " + cari["TL"].ToString(Inv));
 
             // Kasalar: hurda 10 g girdi, TL'den 10.000 çıktı; stok 2 adet düştü.
-            app.Dogrula(Yakin(Hd.KasaBakiye(app, hurdaKasa) - hurdaK, 10.0m, 0.0005m), "22 ayar hurda kasasına 10 g girmeli.");
-            app.Dogrula(Yakin(tlK - Hd.KasaBakiye(app, tlKasa), 10000, 0.01m), "TL kasadan müşteriye 10.000 TL çıkmalı.");
+            app.Dogrula(Yakin(Hd.KasaBakiye(app, hurdaKasa) - hurdaOnceki, 10.0m, 0.0005m), "22 ayar hurda kasasına 10 g girmeli.");
+            app.Dogrula(Yakin(tlOnceki - Hd.KasaBakiye(app, tlKasa), 10000, 0.01m), "TL kasadan müşteriye 10.000 TL çıkmalı.");
             app.Dogrula(Yakin(Hd.TanimStok(app, ceyrek), stok - 2, 0.0005m), "Çeyrek stoğu 2 adet düşmeli.");
 
             // Stoktan fazla satış engellenir.
@@ -182,17 +182,17 @@ public static class HdTestler
             try
             {
                 long ceyrek = SarrafiyeId(app, "CEYREK");
-                decimal cSatis = Hd.KurFiyat(app, "CEYREK", "satis");
+                decimal ceyrekSatis = Hd.KurFiyat(app, "CEYREK", "satis");
                 long mid = app.Kaydet("musteri", new Kayit { ["unvan"] = "MASAK Test Müşterisi", ["tur"] = "perakende",
                                                             ["tckn_vkn"] = Demo.Tckn(), ["telefon"] = "05321234567",
                                                             ["adres"] = "Test Mah. Deneme Sk. No 1, Osmangazi / Bursa", ["aktif"] = 1 }, null, null, S);
 
-                long ilk = app.Kaydet("islem", new Kayit { ["musteri_id"] = mid, ["odeme_kart"] = Hd.Yuvarla(4 * cSatis, 2) }, null,
+                long ilk = app.Kaydet("islem", new Kayit { ["musteri_id"] = mid, ["odeme_kart"] = Hd.Yuvarla(4 * ceyrekSatis, 2) }, null,
                     [new Kayit { ["yon"] = "satis", ["urun_tanim_id"] = ceyrek, ["adet"] = 4 }], S);
                 app.Dogrula(app.Bul("islem", ilk).Metin("durum") == "tamamlandi", "Eşik altındaki ilk işlem tamamlanmalı.");
 
                 // 4 + 2 = 6 çeyrek toplamda eşiği aşar (ÜYP, 3.2).
-                long ikinci = app.Kaydet("islem", new Kayit { ["musteri_id"] = mid, ["odeme_kart"] = Hd.Yuvarla(2 * cSatis, 2) }, null,
+                long ikinci = app.Kaydet("islem", new Kayit { ["musteri_id"] = mid, ["odeme_kart"] = Hd.Yuvarla(2 * ceyrekSatis, 2) }, null,
                     [new Kayit { ["yon"] = "satis", ["urun_tanim_id"] = ceyrek, ["adet"] = 2 }], S);
                 Kayit bekleyen = app.Bul("islem", ikinci);
                 // Only the linked total crosses the threshold; the second sale alone may be below
@@ -201,7 +201,7 @@ public static class HdTestler
                     "Bağlantılı toplam eşiği aşınca işlem kimlik tespiti beklemeli, durum: " + bekleyen.Metin("durum"));
                 // Each operand is rounded to two places separately, so the stored sum may be off
                 // by up to 0.01 per rounding. That is why the tolerance here is 0.02.
-                app.Dogrula(Yakin(bekleyen["baglantili_toplam"], Hd.Yuvarla(4 * cSatis, 2) + Hd.Yuvarla(2 * cSatis, 2), 0.02m),
+                app.Dogrula(Yakin(bekleyen["baglantili_toplam"], Hd.Yuvarla(4 * ceyrekSatis, 2) + Hd.Yuvarla(2 * ceyrekSatis, 2), 0.02m),
                     "Bağlantılı toplam iki işlemin toplamı olmalı, bulunan: " + M(bekleyen["baglantili_toplam"]));
                 app.Dogrula(app.Say("kasa_hareket", new Kosul { ["islem_id"] = ikinci }) == 0, "Kimlik bekleyen işlem kasaya yazılmamalı.");
 
@@ -214,16 +214,16 @@ public static class HdTestler
                 app.Dogrula(app.Say("kasa_hareket", new Kosul { ["islem_id"] = ikinci }) > 0, "Tamamlanan işlemin ödemesi kasaya yazılmalı.");
 
                 // STB son tarihi 16.10.2026 + 10 iş günü; 29 Ekim tatildir (ÜYP, 3.5, 8.2).
-                Kayit mk2 = app.Bul("masak_kayit", mk);
-                app.Dogrula(mk2.Metin("stb_son_tarih") == "2026-11-02", "STB son tarihi 16.10.2026 + 10 iş günü (29 Ekim tatil) = 02.11.2026 olmalı, bulunan: " + mk2.Metin("stb_son_tarih"));
+                Kayit masakKaydi = app.Bul("masak_kayit", mk);
+                app.Dogrula(masakKaydi.Metin("stb_son_tarih") == "2026-11-02", "STB son tarihi 16.10.2026 + 10 iş günü (29 Ekim tatil) = 02.11.2026 olmalı, bulunan: " + masakKaydi.Metin("stb_son_tarih"));
                 // The same start without the holiday lands on 30.10.2026. Skipping 29 October
                 // pushes the deadline one working day further, past the weekend, to 02.11.2026.
                 app.Dogrula(Hd.IsGunuEkle("2026-10-16", 10) == "2026-10-30", "Tatilsiz 10 iş günü 30.10.2026 olmalı.");
 
                 // En az 8 yıl sonra silinebilir (ÜYP, 8.2).
-                app.Dogrula(mk2.Metin("saklama_bitis") == Tr.TarihEkle(Hd.Gun(mk2["tarih_saat"]), 8, "year"), "Saklama sonu işlem + 8 yıl olmalı, bulunan: " + mk2.Metin("saklama_bitis"));
-                string sonra = Engel(() => app.Sil("masak_kayit", mk));
-                app.Dogrula(sonra != string.Empty && app.Bul("masak_kayit", mk) != null, "8 yıl dolmadan MASAK kaydı silinememeli.");
+                app.Dogrula(masakKaydi.Metin("saklama_bitis") == Tr.TarihEkle(Hd.Gun(masakKaydi["tarih_saat"]), 8, "year"), "Saklama sonu işlem + 8 yıl olmalı, bulunan: " + masakKaydi.Metin("saklama_bitis"));
+                string engel = Engel(() => app.Sil("masak_kayit", mk));
+                app.Dogrula(engel != string.Empty && app.Bul("masak_kayit", mk) != null, "8 yıl dolmadan MASAK kaydı silinememeli.");
             }
             finally { app.AyarYaz("sektor_masak_esik", "185000"); }
         });
@@ -244,13 +244,13 @@ public static class HdTestler
             string engel = Engel(() => app.Kaydet("is_emri", Is(), null, null, S));
             app.Dogrula(engel.Contains("tolerans", StringComparison.Ordinal), "Fire toleransı aşan iş onaysız \"Hazır\" yapılamamalı, mesaj: " + engel);
 
-            Kayit daha = Is();
-            daha["yonetici_onay"] = 1;                       // yönetici onayı verilir
-            long iid = app.Kaydet("is_emri", daha, null, null, S);
-            Kayit iris = app.Bul("is_emri", iid);
+            Kayit onayli = Is();
+            onayli["yonetici_onay"] = 1;                       // yönetici onayı verilir
+            long iid = app.Kaydet("is_emri", onayli, null, null, S);
+            Kayit isEmri = app.Bul("is_emri", iid);
             // The waste rate is waste divided by gold given out: 0.382 / 10 × 100 = 3.82.
-            app.Dogrula(Yakin(iris["fire_has"], 0.382m, 0.0005m) && Yakin(iris["fire_orani"], 3.82m, 0.005m) && iris.Tam("tolerans_asimi") == 1,
-                "Fire 10 − 10,5 × 0,916 = 0,382 g (%3,82) olmalı, bulunan: " + M(iris["fire_has"]) + " / " + M(iris["fire_orani"]));
+            app.Dogrula(Yakin(isEmri["fire_has"], 0.382m, 0.0005m) && Yakin(isEmri["fire_orani"], 3.82m, 0.005m) && isEmri.Tam("tolerans_asimi") == 1,
+                "Fire 10 − 10,5 × 0,916 = 0,382 g (%3,82) olmalı, bulunan: " + M(isEmri["fire_has"]) + " / " + M(isEmri["fire_orani"]));
 
             // Atölye has carisi fire kadar borçlanır; işçilik TL (ÜYP, 10.2).
             Dictionary<string, decimal> atolyeCari = Hd.CariBakiye(app, atolye);
@@ -269,8 +269,8 @@ public static class HdTestler
             // workshop account.
             az["atolye_iscilik"] = 0;
             long aid = app.Kaydet("is_emri", az, null, null, S);
-            Kayit airs = app.Bul("is_emri", aid);
-            app.Dogrula(airs.Tam("tolerans_asimi") == 0 && Yakin(airs["fire_has"], 0.061m, 0.0005m), "Tolerans içindeki fire (0,061 g) onaysız kabul edilmeli, bulunan: " + M(airs["fire_has"]));
+            Kayit azIsEmri = app.Bul("is_emri", aid);
+            app.Dogrula(azIsEmri.Tam("tolerans_asimi") == 0 && Yakin(azIsEmri["fire_has"], 0.061m, 0.0005m), "Tolerans içindeki fire (0,061 g) onaysız kabul edilmeli, bulunan: " + M(azIsEmri["fire_has"]));
         });
 
         d.Test("Gün sonu sayımı: fark, TL karşılığı ve tolerans aşımı", app =>
