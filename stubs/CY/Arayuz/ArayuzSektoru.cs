@@ -30,7 +30,7 @@ public sealed class Marka
     public string[] GirisMaddeleri { get; init; } = [];
 }
 
-/// <summary>A screen drawn by "--ekran": a target ("s:" + page) with its page parameters.</summary>
+/// <summary>A screen drawn by "--ekran": a target ("s:" + page or "r:" + report) with its page parameters.</summary>
 public sealed class EkranSenaryosu
 {
     public string Ad { get; }

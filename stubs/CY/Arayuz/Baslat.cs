@@ -30,7 +30,7 @@ public static class Baslat
     }
 
     /// <summary>Headless: a new temporary database, the demo hooks, then every registered test in
-    /// order; prints each result and "N passed, M failed"; returns M.</summary>
+    /// order; prints each result and "N passed, M failed"; returns M (1 when the setup fails).</summary>
     static int Test(ArayuzSektoru sektor)
     {
         string yol = Path.Combine(Path.GetTempPath(), "cy-test-" + Guid.NewGuid().ToString("N") + ".db");

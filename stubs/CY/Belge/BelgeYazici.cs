@@ -65,14 +65,14 @@ public sealed class BelgeYazici
 
     public void Tablo(string[] basliklar, List<IReadOnlyList<string>> satirlar, int[] sagaYasli)
     {
-        string Td(string etiket, int i) => "<" + etiket + (sagaYasli.Contains(i) ? " class=\"sag\">" : ">");
+        string HucreAc(string etiket, int i) => "<" + etiket + (sagaYasli.Contains(i) ? " class=\"sag\">" : ">");
         govde.Append("<table class=\"veri\"><tr>");
-        for (var i = 0; i < basliklar.Length; i++) govde.Append(Td("th", i)).Append(Bicimle(basliklar[i])).Append("</th>");
+        for (var i = 0; i < basliklar.Length; i++) govde.Append(HucreAc("th", i)).Append(Bicimle(basliklar[i])).Append("</th>");
         govde.Append("</tr>");
-        foreach (var s in satirlar)
+        foreach (var satir in satirlar)
         {
             govde.Append("<tr>");
-            for (var i = 0; i < s.Count; i++) govde.Append(Td("td", i)).Append(Bicimle(s[i])).Append("</td>");
+            for (var i = 0; i < satir.Count; i++) govde.Append(HucreAc("td", i)).Append(Bicimle(satir[i])).Append("</td>");
             govde.Append("</tr>");
         }
         govde.Append("</table>\n");
@@ -85,9 +85,9 @@ public sealed class BelgeYazici
     public void Imzalar(params Imza[] imzalar)
     {
         govde.Append("<div class=\"imzalar\">");
-        foreach (var i in imzalar)
-            govde.Append("<div class=\"imza\"><div>").Append(Duz(i.Baslik)).Append("</div><div><b>").Append(Duz(i.Ad))
-                .Append("</b></div><div class=\"cizgi\">").Append(Duz(i.Aciklama ?? "")).Append("</div></div>");
+        foreach (var imza in imzalar)
+            govde.Append("<div class=\"imza\"><div>").Append(Duz(imza.Baslik)).Append("</div><div><b>").Append(Duz(imza.Ad))
+                .Append("</b></div><div class=\"cizgi\">").Append(Duz(imza.Aciklama ?? "")).Append("</div></div>");
         govde.Append("</div>\n");
     }
 

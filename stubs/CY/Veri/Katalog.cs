@@ -14,20 +14,20 @@ public sealed class Katalog
     public Dictionary<string, SektorAyari> Ayarlar { get; set; } = new();
     public List<MenuOgesi> Menu { get; set; } = new();
 
-    static readonly JsonSerializerOptions Secenek = new() { PropertyNameCaseInsensitive = true };
+    static readonly JsonSerializerOptions JsonSecenek = new() { PropertyNameCaseInsensitive = true };
 
     public static Katalog Coz(string json)
     {
-        var k = JsonSerializer.Deserialize<Katalog>(json, Secenek) ?? new Katalog();
-        foreach (var (ad, v) in k.Varliklar)
+        var katalog = JsonSerializer.Deserialize<Katalog>(json, JsonSecenek) ?? new Katalog();
+        foreach (var (ad, v) in katalog.Varliklar)
         {
             v.Ad = ad;
             foreach (var (alanAdi, a) in v.Alanlar) a.Ad = alanAdi;
             if (v.Kalemler is not null)
                 foreach (var (alanAdi, a) in v.Kalemler) a.Ad = alanAdi;
         }
-        foreach (var (ad, a) in k.Ayarlar) a.Ad = ad;
-        return k;
+        foreach (var (ad, a) in katalog.Ayarlar) a.Ad = ad;
+        return katalog;
     }
 }
 

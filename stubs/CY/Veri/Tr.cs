@@ -65,9 +65,9 @@ public static class Tr
     /// <summary>"0532 123 45 67"; other forms stay as they are.</summary>
     public static string TelefonBicim(object? x)
     {
-        string s = Cevir.Metin(x), r = new(s.Where(char.IsAsciiDigit).ToArray());
-        if (r.Length == 10) r = "0" + r;
-        return r.Length == 11 && r[0] == '0' ? $"{r[..4]} {r[4..7]} {r[7..9]} {r[9..]}" : s;
+        string s = Cevir.Metin(x), rakamlar = new(s.Where(char.IsAsciiDigit).ToArray());
+        if (rakamlar.Length == 10) rakamlar = "0" + rakamlar;
+        return rakamlar.Length == 11 && rakamlar[0] == '0' ? $"{rakamlar[..4]} {rakamlar[4..7]} {rakamlar[7..9]} {rakamlar[9..]}" : s;
     }
 
     static readonly string[] Birler = ["", "bir", "iki", "üç", "dört", "beş", "altı", "yedi", "sekiz", "dokuz"];

@@ -12,7 +12,7 @@ namespace CY.Veri;
 
 public sealed class Uygulama
 {
-    static readonly Regex Ad = new("^[a-z0-9_]+$");
+    static readonly Regex AdDeseni = new("^[a-z0-9_]+$");
     static readonly string[] Isleclar = ["=", "!=", "<=", ">="];
     readonly Dictionary<string, HashSet<string>> sutunlar = new();
 
@@ -58,14 +58,14 @@ public sealed class Uygulama
         {
             foreach (var v in Katalog.Varliklar.Values)
             {
-                Tablo(v.Ad, v.Alanlar.Values, null);
-                if (v.Kalemler is not null) Tablo(v.KalemTablosu, v.Kalemler.Values, v.UstAnahtar);
+                TabloKur(v.Ad, v.Alanlar.Values, null);
+                if (v.Kalemler is not null) TabloKur(v.KalemTablosu, v.Kalemler.Values, v.UstAnahtar);
             }
         });
         sutunlar.Clear();
     }
 
-    void Tablo(string tablo, IEnumerable<Alan> alanlar, string? ust)
+    void TabloKur(string tablo, IEnumerable<Alan> alanlar, string? ust)
     {
         AdDogrula(tablo);
         Db.Calistir($"CREATE TABLE IF NOT EXISTS `{tablo}` (`id` INTEGER PRIMARY KEY)");
@@ -99,7 +99,7 @@ public sealed class Uygulama
 
     static void AdDogrula(string ad)
     {
-        if (!Ad.IsMatch(ad)) throw new Hata("Geçersiz ad: " + ad);
+        if (!AdDeseni.IsMatch(ad)) throw new Hata("Geçersiz ad: " + ad);
     }
 
     public CY.Veri.Varlik Varlik(string ad) =>
@@ -111,7 +111,7 @@ public sealed class Uygulama
     {
         AdDogrula(varlik);
         var p = new List<object?>();
-        string sql = $"SELECT * FROM `{varlik}`" + Where(kosul, p) + " ORDER BY " + Sira(sira);
+        string sql = $"SELECT * FROM `{varlik}`" + KosulSql(kosul, p) + " ORDER BY " + Sira(sira);
         if (limit is not null)
         {
             sql += " LIMIT ?";
@@ -124,10 +124,10 @@ public sealed class Uygulama
     {
         AdDogrula(varlik);
         var p = new List<object?>();
-        return (int)Db.DegerTam($"SELECT COUNT(*) FROM `{varlik}`" + Where(kosul, p), p.ToArray());
+        return (int)Db.DegerTam($"SELECT COUNT(*) FROM `{varlik}`" + KosulSql(kosul, p), p.ToArray());
     }
 
-    string Where(Kosul? kosul, List<object?> p)
+    string KosulSql(Kosul? kosul, List<object?> p)
     {
         if (kosul is null || kosul.Count == 0) return "";
         var parcalar = new List<string>();
@@ -159,10 +159,10 @@ public sealed class Uygulama
         if (string.IsNullOrWhiteSpace(sira)) return "`id` ASC";
         return string.Join(", ", sira.Split(',').Select(parca =>
         {
-            var b = parca.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            string yon = b.Length > 1 ? b[1].ToUpperInvariant() : "ASC";
-            if (b.Length is 0 or > 2 || !Ad.IsMatch(b[0]) || yon is not ("ASC" or "DESC")) throw new Hata("Geçersiz sıra: " + sira);
-            return $"`{b[0]}` {yon}";
+            var sozler = parca.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string yon = sozler.Length > 1 ? sozler[1].ToUpperInvariant() : "ASC";
+            if (sozler.Length is 0 or > 2 || !AdDeseni.IsMatch(sozler[0]) || yon is not ("ASC" or "DESC")) throw new Hata("Geçersiz sıra: " + sira);
+            return $"`{sozler[0]}` {yon}";
         }));
     }
 
@@ -189,8 +189,8 @@ public sealed class Uygulama
     /// <summary>Fills the fields left out (missing or null) from the registered defaults, then the catalogue's.</summary>
     public void VarsayilanlariUygula(string varlik, Kayit k)
     {
-        if (Davranis.Varsayilanlar.TryGetValue(varlik, out var d))
-            foreach (var (alan, f) in d)
+        if (Davranis.Varsayilanlar.TryGetValue(varlik, out var varsayilanlar))
+            foreach (var (alan, f) in varsayilanlar)
                 if (k[alan] is null) k[alan] = f(this);
         if (Katalog.Varliklar.TryGetValue(varlik, out var v))
             foreach (var a in v.Alanlar.Values)
@@ -274,8 +274,8 @@ public sealed class Uygulama
                 {
                     kalem.Remove("id");
                     kalem[ust] = id;
-                    var ky = Yazilacak(tablo, kalem);
-                    Db.Calistir($"INSERT INTO `{tablo}` ({string.Join(", ", ky.Keys.Select(a => $"`{a}`"))}) VALUES ({string.Join(", ", ky.Keys.Select(_ => "?"))})", ky.Values.ToArray());
+                    var kalemYaz = Yazilacak(tablo, kalem);
+                    Db.Calistir($"INSERT INTO `{tablo}` ({string.Join(", ", kalemYaz.Keys.Select(a => $"`{a}`"))}) VALUES ({string.Join(", ", kalemYaz.Keys.Select(_ => "?"))})", kalemYaz.Values.ToArray());
                     kalem["id"] = Db.DegerTam("SELECT last_insert_rowid()");
                 }
             }
@@ -293,7 +293,7 @@ public sealed class Uygulama
         return Db.DegerTam("SELECT last_insert_rowid()");
     }
 
-    /// <summary>The keys of k that are columns of the table (not id), as SQLite stores them.</summary>
+    /// <summary>The keys of k that are columns of the table (not id); an empty text in a number column becomes null.</summary>
     Dictionary<string, object?> Yazilacak(string tablo, Kayit k)
     {
         var tabloSutunlari = Sutunlar(tablo);

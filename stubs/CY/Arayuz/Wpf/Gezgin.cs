@@ -28,7 +28,7 @@ public static class Gezgin
     public static long? YeniKayit(string varlik, object? on = null) =>
         App is { } app ? KayitFormu.Ac(app, varlik, null, EkranSenaryosu.Sozluk(on)) : null;
 
-    /// <summary>Opens a registered page (or report) with empty parameters.</summary>
+    /// <summary>Opens a registered page with empty parameters.</summary>
     public static void Sayfa(string ad) => SayfaAc(ad, new SayfaBaglami(), null, false);
 
     /// <summary>Writes the record's document and opens it; a refusal is shown as a warning.</summary>
@@ -63,8 +63,8 @@ public static class Gezgin
     {
         if (App is not { } app || Pencere is not { } p) return;
         if (SayfaBul(app, ad, rapor) is not { } f) { app.Bildir("uyari", "Sayfa bulunamadı: " + ad); return; }
-        var t = baslik ?? Baslik(app, (rapor ? "r:" : "s:") + ad, ad);
-        Func<System.Windows.UIElement> ciz = () => Gorunum.Sayfa(app, t, f, b);
+        var sayfaBasligi = baslik ?? Baslik(app, (rapor ? "r:" : "s:") + ad, ad);
+        Func<System.Windows.UIElement> ciz = () => Gorunum.Sayfa(app, sayfaBasligi, f, b);
         b.YenileIstegi = () => p.Yenile(ciz);
         p.Goster(ciz);
     }

@@ -120,9 +120,9 @@ internal static class Gorunum
         var aksiyonlar = new List<UIElement>();
         for (var i = 0; i < v.Islemler.Count; i++)
         {
-            var e = v.Islemler[i];
+            var eylem = v.Islemler[i];
             var acik = !(d.IslemKosullari.TryGetValue(varlik, out var ik) && ik.TryGetValue(i, out var f)) || f(k, app);
-            var b = Ui.Buton(e.Ad, "ana", "islem", () => Gezgin.SayfaAc(e.Sayfa, new SayfaBaglami(null, varlik, id), e.Ad, false));
+            var b = Ui.Buton(eylem.Ad, "ana", "islem", () => Gezgin.SayfaAc(eylem.Sayfa, new SayfaBaglami(null, varlik, id), eylem.Ad, false));
             b.IsEnabled = acik;
             aksiyonlar.Add(b);
         }

@@ -25,7 +25,7 @@ internal static class KayitFormu
         try { if (app.Davranis.FormOnceler.TryGetValue(varlik, out var fo)) fo(degerler, app, id); }
         catch (Hata e) { app.Bildir("uyari", e.Message); return null; }
 
-        var editorler = v.Alanlar.Values.Select(a => (a.Ad, E: Editor(app, a, degerler[a.Ad], true))).ToList();
+        var editorler = v.Alanlar.Values.Select(a => (a.Ad, Editor: Editor(app, a, degerler[a.Ad], true))).ToList();
         var kalemler = v.Kalemler is { } ka ? new SatirListesi(app, ka, id is { } j ? app.Kalemler(varlik, j) : []) : null;
         var hata = new Border();
         var pencere = new Window
@@ -49,7 +49,7 @@ internal static class KayitFormu
         });
         kaydet.IsDefault = true;
         var iptal = Ui.Buton("Vazgeç", "hayalet", "kapat", () => pencere.DialogResult = false);
-        var form = Ui.Form(editorler.Select(e => ((UIElement)e.E.Kutu, AlanGenisligi.Yarim)).ToArray());
+        var form = Ui.Form(editorler.Select(e => ((UIElement)e.Editor.Kutu, AlanGenisligi.Yarim)).ToArray());
         pencere.Content = new ScrollViewer
         {
             Padding = new Thickness(20), VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
@@ -68,20 +68,20 @@ internal static class KayitFormu
         {
             case "tam":
                 var t = Ui.Sayi(etiket, sayi, 0);
-                return (t, () => t.Deger is { } x ? (object)(long)x : null);
+                return (t, () => t.Deger is { } x ? (long)x : null);
             case "ondalik":
                 var o = Ui.Sayi(etiket, sayi, 4);
                 o.SabitBasamak = false;
                 return (o, () => o.Deger);
             case "tarih":
-                var g = Ui.Tarih(etiket, Alan.TarihCoz(Cevir.Metin(deger)) is { } s ? DateTime.ParseExact(s, "yyyy-MM-dd", Inv) : null);
-                return (g, () => g.Deger?.ToString("yyyy-MM-dd", Inv));
+                var tarih = Ui.Tarih(etiket, Alan.TarihCoz(Cevir.Metin(deger)) is { } s ? DateTime.ParseExact(s, "yyyy-MM-dd", Inv) : null);
+                return (tarih, () => tarih.Deger?.ToString("yyyy-MM-dd", Inv));
             case "onay":
                 var c = Ui.OnayKutusu(etiket ?? "", Cevir.Bool(deger));
                 return (c, () => c.Deger ? 1 : 0);
             case "secim":
-                var e = Ui.Secim(etiket, (a.Secenekler ?? new()).Select(x => new SecimOgesi(x.Key, x.Value)), Cevir.Metin(deger), "—");
-                return (e, () => e.SeciliDeger);
+                var secim = Ui.Secim(etiket, (a.Secenekler ?? new()).Select(x => new SecimOgesi(x.Key, x.Value)), Cevir.Metin(deger), "—");
+                return (secim, () => secim.SeciliDeger);
             case "ref" when a.Iliski is not null:
                 var r = Ui.AramaliSecim(etiket, [new SecimOgesi("", "—"), .. RefOgeleri(app, a.Iliski, deger)],
                     Cevir.Bos(deger) ? "" : Cevir.Tam(deger).ToString(Inv), "Aramak için yazın");

@@ -94,7 +94,7 @@ public static class Masaustu
             {
                 app.AyarYaz("firma_adi", firma.Deger.Trim());
                 app.Gir(app.KullaniciOlustur(ad.Text.Trim(), eposta.Text.Trim(), parola.Password, "yonetici"));
-                if (demo) foreach (var d in app.Davranis.Demolar) d(app);
+                if (demo) foreach (var demoYukle in app.Davranis.Demolar) demoYukle(app);
                 tamam = true;
                 w!.Close();
             }
@@ -157,7 +157,7 @@ public static class Masaustu
         var app = Baslat.Hazirla(sektor, yol);
         try
         {
-            foreach (var d in app.Davranis.Demolar) d(app);
+            foreach (var demoYukle in app.Davranis.Demolar) demoYukle(app);
             Gezgin.App = app;
             var hata = 0;
             foreach (var s in sektor.EkranSenaryolari(app))
@@ -271,8 +271,8 @@ internal sealed class AnaPencere : Window
         ((FrameworkElement)u).Margin = new Thickness(0, 0, 0, 6);
         bildirimler.Children.Insert(0, u);
         while (bildirimler.Children.Count > 4) bildirimler.Children.RemoveAt(4);
-        var zaman = new DispatcherTimer { Interval = TimeSpan.FromSeconds(10) };
-        zaman.Tick += (_, _) => { zaman.Stop(); bildirimler.Children.Remove(u); };
-        zaman.Start();
+        var zamanlayici = new DispatcherTimer { Interval = TimeSpan.FromSeconds(10) };
+        zamanlayici.Tick += (_, _) => { zamanlayici.Stop(); bildirimler.Children.Remove(u); };
+        zamanlayici.Start();
     }
 }
